@@ -1,0 +1,8 @@
+namespace Solvelin.Ace.UI {
+    /// <summary>
+    /// Told when an auto-save option changes.
+    /// </summary>
+    public interface IAutoSaveOptionsUser {
+        void OnOptionChanged();
+    }
+}
