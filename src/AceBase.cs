@@ -162,7 +162,7 @@ namespace Solvelin.Ace.UI
         /// String fields take the text as is; for other fields the generic parse result is
         /// converted to the field type, and a failed conversion returns false rather than throwing.
         /// </summary>
-        public static bool TryParseValue(string s, FieldInfo field, out object val)
+        public static bool TryParseValue(string s, Lanralin.Core.FieldInfo field, out object val)
         {
             if (field != null && field.DataType == typeof(string))
             {
@@ -449,7 +449,7 @@ namespace Solvelin.Ace.UI
             if (ch == null)
                 return null;
             var fieldListCollection = new FieldChainList();
-            foreach (FieldInfo f in ch.Content)
+            foreach (Lanralin.Core.FieldInfo f in ch.Content)
             {
                 if (f.IsChain)
                 {

@@ -1245,7 +1245,7 @@ namespace Solvelin.Ace.UI
 			// returned as a copy, because the live properties may still be unapplied defaults.
 			if (m_XmlElement != null)
 			{
-				return Misc.Misc.CopyXmlElement(m_XmlElement, doc);
+				return Lanralin.Misc.Misc.CopyXmlElement(m_XmlElement, doc);
 			}
 			SaveableHelper helper = new SaveableHelper(this);
 			// Id, and for tab controls SelectedIndex and Orientation, are saved explicitly in

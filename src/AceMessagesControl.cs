@@ -237,12 +237,12 @@ namespace Solvelin.Ace.UI
             if (this.Disposing || this.IsDisposed || !ActiveStatus)
                 return;
 
-            if (MziGui.MziGui.Application.AceBar.InvokeRequired)
+            if (MziGui.Application.AceBar.InvokeRequired)
             {
                 Action act = () => RefillGrid();
                 // BeginInvoke, not Invoke: a worker that holds a message lock and waits on the UI
                 // thread could otherwise deadlock against RefillGrid taking the same locks.
-                MziGui.MziGui.Application.AceBar.BeginInvoke(act);   // do not use invoke
+                MziGui.Application.AceBar.BeginInvoke(act);   // do not use invoke
                 return;
             }
 
@@ -815,18 +815,18 @@ namespace Solvelin.Ace.UI
 		[GlobalizedCategory("Properties")]
 		public bool IsHorizontalLayout
 		{
-			get { return m_SplitContainer.Orientation == Orientation.Horizontal; }
+			get { return m_SplitContainer.Orientation == System.Windows.Forms.Orientation.Horizontal; }
 			set
 			{
-				if ((value && m_SplitContainer.Orientation == Orientation.Horizontal) ||
-					(!value && m_SplitContainer.Orientation == Orientation.Vertical))
+				if ((value && m_SplitContainer.Orientation == System.Windows.Forms.Orientation.Horizontal) ||
+					(!value && m_SplitContainer.Orientation == System.Windows.Forms.Orientation.Vertical))
 					return;
 
 				// The percent is kept across an orientation change, so the preview keeps its share
 				// of the new axis.
 				var per = Panel2Percent;
 
-				m_SplitContainer.Orientation = value ? Orientation.Horizontal : Orientation.Vertical;
+				m_SplitContainer.Orientation = value ? System.Windows.Forms.Orientation.Horizontal : System.Windows.Forms.Orientation.Vertical;
 				Panel2Percent = per;
 			}
 		}
@@ -1377,7 +1377,7 @@ namespace Solvelin.Ace.UI
                 else
                     sourcesSb.Append("בחר מקור הודעות");
 
-                DrawStyle ds = MziGui.MziGui.Application.GetDrawStyle("ArticleTitleLink");
+                DrawStyle ds = MziGui.Application.GetDrawStyle("ArticleTitleLink");
 
                 // The btn id "Message" is matched in NotifyEvent, so clicking or dragging the
                 // source list in the title bar reaches this control.

@@ -42,7 +42,7 @@ namespace Solvelin.Ace.UI
 		protected override void OnParameterChanged()
 		{
 			// Checked only in debug builds; this control expects a TextBox parameter.
-			System.Diagnostics.Debug.Assert(Param.ControlType == AlertParamControlType.TextBox);
+			System.Diagnostics.Debug.Assert(AlertParam.ControlType == AlertParamControlType.TextBox);
 
 			m_LabelCap.Text = LabelText;
 			// A null Value shows as an empty string. A differing text raises TextChanged, which

@@ -248,7 +248,7 @@ namespace Solvelin.Ace.UI
                 // the small order feed, otherwise the details window.
                 if (dcb == FastOrderOptions.DoubleClickBehavior.Default)
                 {
-                    if (AceBase.ApplicationOptions.TradingMode != ApplicationTradingMode.None)
+                    if (AceBase.ApplicationOptions.TradingMode != TradingModeOptions.NoTrading)
                         dcb = FastOrderOptions.DoubleClickBehavior.OpenOrderFeedSmallControl;
                     else
                         dcb = FastOrderOptions.DoubleClickBehavior.OpenDetailsControl;

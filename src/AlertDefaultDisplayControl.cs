@@ -15,6 +15,7 @@ namespace Solvelin.Ace.UI
         List = 0,
         [Description("חלונות קופצים")]
         MessageBox = 1,
+        Screen = List,
     }
 
 }

@@ -765,7 +765,7 @@ namespace Solvelin.Ace.UI
             e.Graphics.FillRectangle(new SolidBrush(e.BackColor), e.Bounds);
             e.Graphics.DrawString(colorDescriptionText, e.Font, new SolidBrush(e.ForeColor), new Rectangle(rect.X, rect.Y, rect.Width - 10, rect.Height), strformat);
             //
-            DrawStyle ds = AceSkinManager.Instance.CurrentSkin.GetDrawStyle();
+            DrawStyle ds = AceSkinManager.Instance.CurrentSkin.GetDrawStyle(this);
             rect.Width = w;
             rect.X -= w;
             Brush cb = new SolidBrush(cr.RealColor);
@@ -828,7 +828,7 @@ namespace Solvelin.Ace.UI
             rect = GetGuiLineDrawRectangle(e, 0);
             e.Graphics.DrawString(colorDescriptionText, e.Font, new SolidBrush(e.ForeColor), new Rectangle(rect.X, rect.Y, rect.Width - 10, rect.Height), strformat);
             //
-            DrawStyle ds = AceSkinManager.Instance.CurrentSkin.GetDrawStyle();
+            DrawStyle ds = AceSkinManager.Instance.CurrentSkin.GetDrawStyle(this);
             ColorRef crBack = guiitem.GetBackColorRef();
             ColorRef crFore = guiitem.GetForeColorRef();
             // A missing side borrows the other side's colour. When both are missing, only the
@@ -876,7 +876,7 @@ namespace Solvelin.Ace.UI
             Font ft = e.Font;
             if (first)
             {
-                ds = AceSkinManager.Instance.CurrentSkin.TypeGetDrawStyle(tyStyleEdit);
+                ds = AceSkinManager.Instance.CurrentSkin.TypeGetDrawStyle(tyStyleEdit, null);
             }
             else
             {
@@ -1064,7 +1064,7 @@ namespace Solvelin.Ace.UI
             // The form is moved off-screen instead of being closed, so it stays open while the
             // style dialog runs. It closes afterwards either way.
             this.Location = new Point(-10000, -10000);
-            if (AceSkinManager.Instance.ShowStyleDialog(m_ObjectControl))
+            if (AceSkinManager.Instance.ShowStyleDialog(m_ObjectControl, null))
                 this.DialogResult = DialogResult.OK;
             this.Close();
         }

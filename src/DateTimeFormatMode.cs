@@ -15,6 +15,7 @@ namespace Solvelin.Ace.UI
         OnlyTime,
         OnlyDate,
         Both,
-        UserDefine
+        UserDefine,
+        NonDefine = Unknown
     }
 }

@@ -7,7 +7,6 @@ using System.Drawing.Drawing2D;
 using Solvelin.Ace.Util;
 
 using Lanralin;
-using Solvelin.Lanralin;
 using Lanralin.Message;
 using Mzi;
 

@@ -7,6 +7,7 @@ namespace Solvelin.Ace.UI {
     public enum ExportToExcelAction {
         Floating,
         EditWithExcel, 
-        AutoSaveToFile
+        AutoSaveToFile,
+        ExportWithNoAction = Floating
     }
 }   

@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using Mzi;
 using System.Collections.Generic;
 using Lanralin.Core;
+using Core = Lanralin.Core;
 using System.Xml.XPath;
 using System.Text;
 using System.ComponentModel;

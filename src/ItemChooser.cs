@@ -20,12 +20,6 @@ using Solvelin.Ace.Util;
 
 namespace Solvelin.Ace.UI
 {
-  public enum Language
-  {
-    Hebrew,
-    English
-  }
-
   [TypeConverter(typeof(MziControlTypeConverter))]
   [AceBridge(AceBridgeType.None)]
   [MziControl("נייר", "בחירת נייר", "ItemChooser.png", MziControlUsage.ChooserForm)]

@@ -193,7 +193,7 @@ namespace Solvelin.Ace.UI
 			}
 			catch (Exception x)
 			{
-				Logger.WriteException(x, "Failure while calling UpdateDrawingParams");
+				Lanralin.Logger.WriteException(x, "Failure while calling UpdateDrawingParams");
 			}
 		}
 

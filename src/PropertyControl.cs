@@ -441,7 +441,7 @@ namespace Solvelin.Ace.UI
         public static String GetHebEnumValue(object value)
         {
             Type type = value.GetType();
-            FieldInfo fi = type.GetField(Enum.GetName(type, value));
+            System.Reflection.FieldInfo fi = type.GetField(Enum.GetName(type, value));
 
             object[] attr = fi.GetCustomAttributes(typeof(GlobalizedDescriptionAttribute), false);
             if (attr.GetLength(0) > 0)

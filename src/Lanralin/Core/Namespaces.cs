@@ -1,0 +1,3 @@
+// Namespaces of the core library that the sources name only in using lines.
+namespace Lanralin.Core.Wizard { }
+namespace Lanralin.Core.Magic { }

@@ -1,0 +1,3 @@
+// Namespaces of the Lanralin library that the broker code names in using lines only.
+namespace Lanralin.Mapping { }
+namespace Lanralin.OnlineClient { }
