@@ -141,6 +141,8 @@ namespace Solvelin.Ace.UI
 			}
 
 			search = Regex.Escape(search);
+			if (m_AccountsList == null)
+				PopulateAccounts();
 			var accounts = new List<Account>();
 			foreach (Account acc in m_AccountsList)
 			{

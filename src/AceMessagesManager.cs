@@ -684,6 +684,7 @@ namespace Solvelin.Ace.UI
 
                 BuildSourceName2Id();
             }
+            OnSourceRemoved(source);
         }
 
         public void EditSource(AceMessageSource source, String caption, String url)

@@ -99,7 +99,7 @@ namespace Solvelin.Ace.UI
                 return;
             XmlElement root = emailDoc.DocumentElement;
             if (root == null)
-                return;
+                root = (XmlElement)emailDoc.AppendChild(emailDoc.CreateElement("EmailList"));
             // When the list is full, the first (oldest) entry is dropped before appending. With 8
             // stored, a ninth address removes the first and 8 remain.
             if (root.ChildNodes.Count == maxEmailListItems)

@@ -38,6 +38,7 @@ namespace Solvelin.Ace.UI
 			AceApplicationOptions options = new AceApplicationOptions();
 			options.LoadOptions();
 			CoreClient.Instance.Connect(string.IsNullOrEmpty(options.LocalCoreUrl) ? "localhost" : options.LocalCoreUrl);
+			Lanralin.Core.Curve.CurveDataManager.Instance.CoreClient = CoreClient.Instance;
 			StandInServers.Start();
 			AceBase.Application.Options = options;
 
@@ -45,6 +46,10 @@ namespace Solvelin.Ace.UI
 			TorenHelper.Instance.ToString();
 			AlertActionPerformer.Instance.Start(1000);
 			AcePopupManager.Instance.Initialize();
+			// The host shows the popup manager's queued messages, one at a time, from its UI thread.
+			System.Windows.Forms.Timer popups = new System.Windows.Forms.Timer { Interval = 500 };
+			popups.Tick += (s, e) => AcePopupManager.Instance.PopupMessage();
+			popups.Start();
 
 			BuildMainMenu(bar, options);
 			return bar;
@@ -61,7 +66,7 @@ namespace Solvelin.Ace.UI
 			}
 			ToolStripMenuItem tools = new ToolStripMenuItem("Tools");
 			tools.DropDownItems.Add("Options", null, (s, e) => ShowOptions(options));
-			tools.DropDownItems.Add("Custom format", null, (s, e) => new CustomFormatDialog().ShowDialog(bar));
+			tools.DropDownItems.Add("Custom format", null, (s, e) => new CustomFormatDialog("#,##0.00", "1234.5", typeof(double)).ShowDialog(bar));
 			tools.DropDownItems.Add("Send a file by mail", null, (s, e) =>
 			{
 				using (OpenFileDialog dlg = new OpenFileDialog())

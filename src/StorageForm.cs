@@ -578,7 +578,7 @@ namespace Solvelin.Ace.UI
 		private string SetNewStorageInfo()
 		{
 			// Storage symbol.
-			var storageSymbol = m_StorageInfo.Symbol;
+			var storageSymbol = m_StorageSymbol.Text.Trim();
 			if (string.IsNullOrEmpty(storageSymbol))
 				return "סמל איחסון לא יכול להיות ריק";
 

@@ -34,6 +34,7 @@ namespace Lanralin.CoreServer
 		readonly SortedDictionary<int, AlertRec> m_Alerts = new SortedDictionary<int, AlertRec>();
 		readonly List<AlertToShow> m_Occurred = new List<AlertToShow>();
 		int m_NextAlertId;
+		DateTime m_LogStart = DateTime.Now;
 
 		void LoadAlerts(XmlElement templates, XmlElement alerts)
 		{
@@ -455,12 +456,22 @@ namespace Lanralin.CoreServer
 		}
 
 		/// <summary>
-		/// Alerts that fired after the given time (time alerts are checked now as well).
+		/// Alerts that fired after the given time (time alerts are checked now as well). The log
+		/// is emptied at the daily reset hour; an empty reply carries MinValue only to a caller
+		/// whose time is from before that reset, otherwise the time it has reached.
 		/// </summary>
 		public AlertsOccurred GetAlertsOccurred(DateTime since)
 		{
 			lock (m_Lock)
 			{
+				DateTime reset = m_LogStart.Date.Add(ResetHour());
+				if (reset <= m_LogStart)
+					reset = reset.AddDays(1);
+				if (DateTime.Now >= reset)
+				{
+					m_Occurred.Clear();
+					m_LogStart = DateTime.Now;
+				}
 				EvaluateAlerts(DateTime.Now);
 				var list = m_Occurred.Where(o => o.OccurTime > since).Select(o => new AlertToShow
 				{
@@ -473,7 +484,10 @@ namespace Lanralin.CoreServer
 					TemplateCaption = o.TemplateCaption,
 					ActionsList = new List<AlertActionInfo>(o.ActionsList)
 				}).ToArray();
-				return new AlertsOccurred(list, list.Length == 0 ? DateTime.MinValue : list.Max(o => o.OccurTime));
+				if (list.Length > 0)
+					return new AlertsOccurred(list, list.Max(o => o.OccurTime));
+				return new AlertsOccurred(list, since != DateTime.MinValue && since < m_LogStart ? DateTime.MinValue
+					: since > m_LogStart ? since : m_LogStart);
 			}
 		}
 

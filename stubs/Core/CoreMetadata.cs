@@ -122,6 +122,9 @@ namespace Lanralin.CoreServer
 		XmlElement ParamNode(string path)
 		{
 			string[] parts = (path ?? string.Empty).Split('/');
+			// "inflation/set/name" names a parameter of an inflation set, a calc of its own.
+			if (parts.Length == 3 && parts[0] == "inflation")
+				parts = new[] { parts[1], parts[2] };
 			XmlElement node = m_Params.DocumentElement.SelectSingleNode(string.Format("calc[@id='{0}']", parts[0].Replace("'", ""))) as XmlElement;
 			for (int i = 1; node != null && i < parts.Length; i++)
 				node = node.SelectSingleNode(string.Format("*[@id='{0}']", parts[i].Replace("'", ""))) as XmlElement;

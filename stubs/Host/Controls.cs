@@ -423,7 +423,7 @@ namespace Solvelin.Ace
 
 		/// <summary>
 		/// The descriptions of all control types offered to the user (their [MziControl] attribute
-		/// not marked false), by category and name.
+		/// not marked false nor NotUsed), by category and name.
 		/// </summary>
 		public List<MziControlDescription> Descriptions
 		{
@@ -499,7 +499,7 @@ namespace Solvelin.Ace
 					continue;
 				}
 				MziControlAttribute a = GetAttribute(t);
-				if (a != null && a.Browsable)
+				if (a != null && a.Browsable && (a.Usage & MziControlUsage.NotUsed) == 0)
 					d[t.FullName] = new MziControlDescription(t, a);
 			}
 			m_Types = types;
@@ -666,6 +666,10 @@ namespace Solvelin.Ace
 
 		static IMziControl OpenFloating(Type type, Size size)
 		{
+			// A tool of the work bar only (it shows the hot control's data) opens as a tool.
+			MziControlDescription d = AceControlsManager.Instance.GetMziControlDescription(type);
+			if (d != null && d.Usage == MziControlUsage.MziWorkBar)
+				return DrawnPanel.Open(d, null);
 			IMziControl c = AceControlsManager.Instance.CreateControl(type.FullName);
 			if (c == null)
 				return null;

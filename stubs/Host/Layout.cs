@@ -292,6 +292,7 @@ namespace Solvelin.Ace
 		const int MaxFrameWindows = 64;
 		MziFrameWinCollection m_Frames = new MziFrameWinCollection();
 		MziSplitterPanel m_ActivePanel;
+		readonly MziSplitterPanel m_DockedPanel = new MziSplitterPanel(MziSplitterPanel.PanelStatus.Ok);
 		Point m_LastFrameLocation = Point.Empty;
 
 		public MziMesh(MziPage page)
@@ -325,9 +326,13 @@ namespace Solvelin.Ace
 			get { return m_Frames.Count < MaxFrameWindows; }
 		}
 
+		/// <summary>
+		/// The active panel: a floating window's, else the mesh's own (empty) docked panel, so a
+		/// mesh always has one.
+		/// </summary>
 		public MziSplitterPanel ActivePanel
 		{
-			get { return m_ActivePanel; }
+			get { return m_ActivePanel ?? m_DockedPanel; }
 			set
 			{
 				if (m_ActivePanel == value)
@@ -745,6 +750,9 @@ namespace Solvelin.Ace
 				dp.Show();
 			}
 			dp.Activate();
+			// With no window manager (xvfb) the form is not activated; the tool is selected all the same.
+			if (Form.ActiveForm != dp)
+				dp.OnActivated(EventArgs.Empty);
 			return dp.Control;
 		}
 

@@ -676,7 +676,7 @@ namespace Lanralin.Core
 
 		public AlertToShow[] Alerts { get; private set; }
 		/// <summary>
-		/// The latest occurrence time in the reply, or MinValue when nothing new occurred.
+		/// The latest occurrence time in the reply; MinValue when the log was reset since the asked time.
 		/// </summary>
 		public DateTime MaxOccurredTime { get; private set; }
 	}

@@ -73,7 +73,8 @@ namespace Lanralin.CoreClient
 		{
 			lock (m_Values)
 			{
-				if (m_Rows != null)
+				// Pushed rows stand only for the text they were registered with.
+				if (m_Rows != null && RegisteredQuery == Query)
 					return new ItemList(m_Rows);
 			}
 			return m_Client.EvaluateItems(this);

@@ -463,7 +463,7 @@ namespace Lanralin.Core.Curve
             try
             {
                 System.IO.FileInfo fi = new System.IO.FileInfo(FileName);
-                DateTime dt = fi.LastWriteTime;
+                m_FileTime = fi.LastWriteTime;
                 m_FileSize = fi.Length;
             }
             catch { }
