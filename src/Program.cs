@@ -77,7 +77,16 @@ namespace Solvelin.Ace.UI
 			{
 				AceRTControlBase active = MziControlHelper.ActiveControl as AceRTControlBase;
 				if (active != null)
-					new PropertyControlDialog(active, null).Show(bar);
+					new PropertyControlDialog(active, "ctrprops").Show(bar);
+			});
+			// The chat window hides when closed and is shown again.
+			ChatControlWindow chat = null;
+			tools.DropDownItems.Add("Chat", null, (s, e) =>
+			{
+				if (chat == null)
+					chat = new ChatControlWindow { Owner = bar };
+				chat.Show();
+				chat.Activate();
 			});
 			tools.DropDownItems.Add("Data connection", null, (s, e) =>
 			{

@@ -510,8 +510,7 @@ namespace Solvelin.Ace.UI
 
 		private static void SetMessageCaption(MziArticle article, LanralinMessage message, int tabIndex)
 		{
-			// The last tab in the collection never gets a message caption.
-			if (article == null || tabIndex >= article.ControlViewCollection.Count-1)
+			if (article == null || tabIndex >= article.ControlViewCollection.Count)
 				return;
 
 			string s = message.Subject;

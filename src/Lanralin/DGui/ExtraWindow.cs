@@ -65,6 +65,19 @@ namespace Lanralin.DGui
         protected override void OnActivated(EventArgs e)
         {
             base.OnActivated(e);
+            DoActivate();
+        }
+
+        /// <summary>A window shown is active from then on, even where no window manager activates it.</summary>
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            if (!m_Activated)
+                DoActivate();
+        }
+
+        void DoActivate()
+        {
             bool first = !m_Activated;
             m_Activated = true;
             OnControlActivate(first);
