@@ -319,6 +319,10 @@ namespace Solvelin.Ace.UI
                 AceSkinManager.Instance.CurrentSkinChanged -=
                     HandleCurrentSkinChanged;
             }
+            if (disposing && m_Page != null)
+                m_Page.ActiveControlChanged -= HandleActiveControlChanged;
+            if (disposing && m_MziControl != null)
+                m_MziControl.ClusterChanged -= HandleControlItemClusterChanged;
 
             base.Dispose(disposing);
         }

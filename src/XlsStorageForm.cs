@@ -816,9 +816,7 @@ namespace Solvelin.Ace.UI
 
         private string SetNewStorageInfo()
         { 
-            // The emptiness check uses the symbol loaded from metadata, not the text box. The new
-            // info takes the trimmed text box value.
-            string sym = m_StorageInfo.Symbol;
+            string sym = m_StorageSymbol.Text.Trim();
             if (String.IsNullOrEmpty(sym))
             {
                 return "סמל איחסון לא יכול להיות ריק";

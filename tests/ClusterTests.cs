@@ -1,0 +1,128 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Lanralin.Core;
+using Lanralin.CoreClient;
+using Solvelin.Ace;
+using Solvelin.Ace.UI;
+using Xunit;
+
+namespace Workstation.Tests
+{
+	/// <summary>
+	/// J6: a control's cluster edited in ClusterControl, saved and loaded; controls linked by SyncManager.
+	/// </summary>
+	public class ClusterTests
+	{
+		static object Call(object o, string name, params object[] args)
+		{
+			for (Type t = o.GetType(); t != null; t = t.BaseType)
+			{
+				var m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+				if (m != null)
+					return m.Invoke(o, args);
+			}
+			throw new MissingMethodException(name);
+		}
+
+		static void Drop(AceRTControlBase target, IDataObject data)
+		{
+			target.DropTheDrag(target, new DragEventArgs(data, 0, 0, 0, DragDropEffects.All, DragDropEffects.Copy));
+			Application.DoEvents();
+		}
+
+		static void SelectRow(DataGridView grid, int row)
+		{
+			grid.ClearSelection();
+			grid.Rows[row].Selected = true;
+		}
+
+		[Fact]
+		public void ClusterEditedSavedAndLoaded()
+		{
+			App.Start();
+			var messages = (AceRTControlBase)MziControlHelper.OpenFloating(typeof(AceMessagesControl));
+			Type type = typeof(AceRTControlBase).Assembly.GetType("Solvelin.Ace.UI.ClusterControl");
+			var editor = (AceRTControlBase)MziControlHelper.OpenTool(messages, AceControlsManager.Instance.GetMziControlDescription(type));
+			Application.DoEvents();
+			DataGridView rows = ChooserTests.Get<DataGridView>(editor, "m_ItemsList");
+
+			// Items dropped on the control join its cluster, and the editor shows them.
+			Drop(messages, CommonDragArgs.MakeData(new ItemList { new Item("629014"), new Item("273011") }));
+			Drop(messages, CommonDragArgs.MakeData(new ItemList { new Item("banks") }));
+			Assert.Equal("from 629014+273011+banks", messages.Cluster.Query.Replace("select issuer_num ", ""));
+			Assert.Equal(new[] { "629014", "273011", "banks" }, rows.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[1].Value));
+
+			// Delete removes a row with its operator; an operator is changed from the menu.
+			SelectRow(rows, 1);
+			typeof(Control).GetMethod("OnKeyUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(rows, new object[] { new KeyEventArgs(Keys.Delete) });
+			SelectRow(rows, 1);
+			Call(editor, "OnBeforeShowMenu", Point.Empty);
+			editor.MenuClick("", "ReplaceItem", "1");
+			Application.DoEvents();
+			Assert.EndsWith("from 629014-banks", messages.Cluster.Query);
+			Assert.Equal("פחות", rows.Rows[1].Cells[0].Value);
+
+			// The raw cluster string is edited in its dialog.
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += delegate
+			{
+				var form = Application.OpenForms.OfType<ClusterInputForm>().FirstOrDefault();
+				if (form == null)
+					return;
+				timer.Stop();
+				form.Text = "from 629014 & ta25";
+				form.DialogResult = DialogResult.OK;
+			};
+			timer.Start();
+			ChooserTests.Get<Button>(editor, "m_EditClusterbutton").PerformClick();
+			Assert.EndsWith("from 629014&ta25", messages.Cluster.Query);
+
+			// Saved to a file, the cluster loads back the same.
+			string file = Path.Combine(Environment.GetEnvironmentVariable("ACE_USERDATA"), "Clusters", "edited.ace");
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			editor.ClusterFileName = file;
+			editor.MenuClick("", "SaveCluster", "");
+			string saved = messages.Cluster.Query;
+			editor.MenuClick("", "DeleteCluster", "");
+			Assert.Empty(messages.Cluster.Elements);
+			var loaded = new Cluster(CoreClient.Instance);
+			string err = null;
+			Assert.True(loaded.LoadFromFile(file, ref err), err);
+			Assert.Equal(saved, loaded.Query);
+			var data = new DataObject();
+			data.SetData("Cluster", loaded.Query);
+			Drop(messages, data);
+			Assert.EndsWith(saved, messages.Cluster.Query);
+		}
+
+		[Fact]
+		public void ControlsSyncedToTheArticleFollowThePickedItem()
+		{
+			App.Start();
+			var first = (WebBrowserControl)MziControlHelper.OpenFloating(typeof(WebBrowserControl));
+			var second = new WebBrowserControl();
+			MziArticle.GetArticle(first).InternalAddMziControl(second, -1, false);
+			first.SyncToArticle = true;
+			second.SyncToArticle = true;
+
+			first.OpenItemChooser(null);
+			var chooser = (ItemChooser)MziControlHelper.OpenTool(typeof(ItemChooser));
+			ChooserTests.Get<TextBoxBase>(chooser, "m_SearchBox").Text = "NICE";
+			ChooserTests.DoubleClick(ChooserTests.Get<DataGridView>(chooser, "m_SearchResultsGrid"), 3, 0);
+			Assert.Equal("273011", first.GetActiveItem().Symbol);
+			Assert.Equal("273011", second.GetActiveItem().Symbol);
+
+			// Unlinked, the second control keeps its item.
+			second.SyncToArticle = false;
+			first.OpenItemChooser(null);
+			ChooserTests.Get<TextBoxBase>(chooser, "m_SearchBox").Text = "Bezeq";
+			ChooserTests.DoubleClick(ChooserTests.Get<DataGridView>(chooser, "m_SearchResultsGrid"), 3, 0);
+			Assert.Equal("230011", first.GetActiveItem().Symbol);
+			Assert.Equal("273011", second.GetActiveItem().Symbol);
+		}
+	}
+}

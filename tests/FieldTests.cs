@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Windows.Forms;
+using Lanralin.Core;
+using Lanralin.CoreClient;
+using Solvelin.Ace;
+using Solvelin.Ace.UI;
+using Xunit;
+
+namespace Workstation.Tests
+{
+	/// <summary>
+	/// J4: FieldChooser search and pick; a storage created with StorageForm, then read back for edit.
+	/// </summary>
+	public class FieldTests
+	{
+		/// <summary>
+		/// Runs trigger, which shows modal forms; each step gets the top form in turn and returns true
+		/// once it has dealt with it. Forms left open after 10 s are cancelled and the test fails.
+		/// </summary>
+		internal static void Modal(Action trigger, params Func<Form, bool>[] steps)
+		{
+			var left = new Queue<Func<Form, bool>>(steps);
+			var clock = Stopwatch.StartNew();
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += delegate
+			{
+				Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+				if (clock.Elapsed.TotalSeconds > 10)
+				{
+					if (top != null)
+						top.DialogResult = DialogResult.Cancel;
+					return;
+				}
+				if (top != null && left.Count > 0 && left.Peek()(top))
+					left.Dequeue();
+			};
+			timer.Start();
+			try
+			{
+				trigger();
+			}
+			finally
+			{
+				timer.Dispose();
+			}
+			Assert.Empty(left);
+		}
+
+		/// <summary>Posted, so that a message box it opens does not hold up the steps.</summary>
+		static void Later(Control c, Action a)
+		{
+			c.BeginInvoke(a);
+		}
+
+		static T Control<T>(Form form, string name) where T : Control
+		{
+			return (T)form.Controls.Find(name, true).Single();
+		}
+
+		static string Texts(Control c)
+		{
+			return c.Text + " " + string.Join(" ", c.Controls.Cast<Control>().Select(Texts));
+		}
+
+		/// <summary>A message box with this text is closed.</summary>
+		static Func<Form, bool> Message(string text, List<string> seen)
+		{
+			return f =>
+			{
+				string all = Texts(f);
+				if (f is StorageForm || !all.Contains(text))
+					return false;
+				seen.Add(text);
+				f.Close();
+				return true;
+			};
+		}
+
+		[Fact]
+		public void FieldSearchPicksIntoTheControl()
+		{
+			App.Start();
+			var web = (WebBrowserControl)MziControlHelper.OpenFloating(typeof(WebBrowserControl));
+			FieldChooser chooser = web.OpenFieldChooser(null);
+			Application.DoEvents();
+
+			// The field tree by category.
+			TreeView tree = ChooserTests.Get<TreeView>(chooser, "m_FieldsTreeView");
+			Assert.Contains(tree.Nodes[0].Nodes.Cast<TreeNode>(), n => n.Text == "מחירים");
+
+			TextBoxBase box = ChooserTests.Get<TextBoxBase>(chooser, "m_SearchBox");
+			DataGridView grid = ChooserTests.Get<DataGridView>(chooser, "m_SearchResultsGrid");
+			box.Text = "שינוי";
+			Assert.Equal(new[] { "change", "percentchange" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[2].FormattedValue));
+			ChooserTests.DoubleClick(grid, 1, 1);
+			Assert.Equal("percentchange", web.Cluster.Columns.Last().Symbol);
+			Assert.Equal("% שינוי, ", box.Text);
+		}
+
+		[Fact]
+		public void StorageCreatedThenReadBackForEdit()
+		{
+			App.Start();
+			var web = (WebBrowserControl)MziControlHelper.OpenFloating(typeof(WebBrowserControl));
+			FieldChooser chooser = web.OpenFieldChooser(null);
+			var seen = new List<string>();
+
+			Modal(() => chooser.MenuClick("", "CreateXmlStorage", ""),
+				f =>
+				{
+					// An emptied symbol is refused with its message, the dialog stays open.
+					var form = f as StorageForm;
+					if (form == null)
+						return false;
+					Control<TextBox>(form, "m_StorageSymbol").Text = " ";
+					Later(form, Control<Button>(form, "m_CreateField").PerformClick);
+					return true;
+				},
+				Message("סמל איחסון לא יכול להיות ריק", seen),
+				f =>
+				{
+					// So is an illegal one, when the symbol box is left.
+					Control<TextBox>(f, "m_StorageSymbol").Text = "אחסון";
+					Later(f, () => f.ValidateChildren());
+					return true;
+				},
+				Message(StorageForm.IllegalSymbolHebMessage, seen),
+				f =>
+				{
+					Control<TextBox>(f, "m_StorageSymbol").Text = "alerts";
+					Control<TextBox>(f, "m_FieldSymbol").Text = "stoploss";
+					Control<TextBox>(f, "m_FieldCaption").Text = "סטופ לוס";
+					// The formats offered are those of AceFormats.ace.
+					ComboBox formats = Control<ComboBox>(f, "m_FieldFormatter");
+					formats.SelectedItem = formats.Items.OfType<FormatItem>().Single(i => i.Format == "#,##0.00");
+					Later(f, Control<Button>(f, "m_CreateField").PerformClick);
+					return true;
+				});
+			Assert.Equal(2, seen.Count);
+
+			// The new field is in the core's metadata, and the edit dialog shows it again.
+			FieldInfo field = CoreClient.Instance.SearchField("סטופ לוס", FieldSearchOptions.Name).Single();
+			Assert.Equal("Storage", field.Source);
+			string symbol = null, caption = null, format = null;
+			Modal(() => chooser.HandleStorageField(UserActionType.EditField, field),
+				f =>
+				{
+					if (!(f is StorageForm))
+						return false;
+					symbol = Control<TextBox>(f, "m_FieldSymbol").Text;
+					caption = Control<TextBox>(f, "m_FieldCaption").Text;
+					format = Control<ComboBox>(f, "m_FieldFormatter").Text;
+					f.DialogResult = DialogResult.Cancel;
+					return true;
+				});
+			Assert.Equal("stoploss", symbol);
+			Assert.Equal("סטופ לוס", caption);
+			Assert.Equal("2 ספרות עשרוניות", format);
+		}
+	}
+}
