@@ -17,22 +17,11 @@ namespace Workstation.Tests
 	/// </summary>
 	public class HtmlTests
 	{
-		static bool PumpUntil(Func<bool> done, int ms = 5000)
-		{
-			Stopwatch w = Stopwatch.StartNew();
-			while (!done() && w.ElapsedMilliseconds < ms)
-			{
-				Application.DoEvents();
-				Thread.Sleep(10);
-			}
-			return done();
-		}
-
 		static T Open<T>() where T : Control
 		{
 			App.Start();
 			T c = (T)MziControlHelper.OpenFloating(typeof(T));
-			PumpUntil(() => Browser(c) != null, 2000);
+			AlertUi.Until(() => Browser(c) != null, 2000);
 			return c;
 		}
 
@@ -64,7 +53,7 @@ namespace Workstation.Tests
 				// The item picked in the item chooser into the control, as the chooser does it.
 				using (ItemChooser chooser = new ItemChooser())
 					c.SetChooserData(chooser, null, new Item("629014"));
-				Assert.True(PumpUntil(() => c.Browser.Url == "http://127.0.0.1:8080/item?symbol=629014"), c.Browser.Url);
+				Assert.True(AlertUi.Until(() => c.Browser.Url == "http://127.0.0.1:8080/item?symbol=629014"), c.Browser.Url);
 				c.Home();
 				Assert.Equal(new Uri(AceBase.ApplicationOptions.HomePage).AbsoluteUri, c.Browser.Url);
 			}
@@ -78,7 +67,7 @@ namespace Workstation.Tests
 			WebBrowserControl shown = WebBrowserControl.Show(m);
 			try
 			{
-				Assert.True(PumpUntil(() => shown.Browser != null && shown.Browser.Url != null));
+				Assert.True(AlertUi.Until(() => shown.Browser != null && shown.Browser.Url != null));
 				Assert.Equal("Paid <b>today</b>", System.IO.File.ReadAllText(new Uri(shown.Browser.Url).LocalPath));
 				Assert.Equal("הודעה - Dividend", MziArticle.GetArticle(shown).ControlViewCollection[0].Caption);
 			}
@@ -95,9 +84,9 @@ namespace Workstation.Tests
 			try
 			{
 				c.ReplaceActiveItem(new Item("629014"));
-				Assert.True(PumpUntil(() => c.Browser.Url != null && c.Browser.Url.Contains("app.ace.details.htm?seccode=629014")), c.Browser.Url);
+				Assert.True(AlertUi.Until(() => c.Browser.Url != null && c.Browser.Url.Contains("app.ace.details.htm?seccode=629014")), c.Browser.Url);
 				c.Browser.RaiseHTMLNotify("ready");
-				Assert.True(PumpUntil(() => Script(c.Browser, "cluster.newdata") != null), string.Join("\n", c.Browser.EvaluatedScripts));
+				Assert.True(AlertUi.Until(() => Script(c.Browser, "cluster.newdata") != null), string.Join("\n", c.Browser.EvaluatedScripts));
 				Assert.Contains("\"info\":\"details\"", Script(c.Browser, "ppd.load"));
 				Assert.Contains("\"symbol\": \"629014\"", Script(c.Browser, "cluster.newdata"));
 			}
@@ -116,12 +105,12 @@ namespace Workstation.Tests
 			{
 				Assert.True(c.SetCluster("select name,symbol,market_value,last,percentchange from 629014+662577 headers none,nototal"));
 				c.Browser.RaiseHTMLNotify("ready");
-				Assert.True(PumpUntil(() => Script(c.Browser, "cluster.newdata") != null), string.Join("\n", c.Browser.EvaluatedScripts));
+				Assert.True(AlertUi.Until(() => Script(c.Browser, "cluster.newdata") != null), string.Join("\n", c.Browser.EvaluatedScripts));
 				Assert.Contains("\"Value\":\"63,500\"", Script(c.Browser, "cluster.newdata"));
 				c.Browser.RaiseHTMLNotify("setpropertyvalue(MinValue, 50000)");
 				Assert.Equal("50000", c.MinValue);
 				c.Browser.RaiseHTMLNotify("opendetails(662577)");
-				PumpUntil(() => Application.OpenForms.Count > forms, 2000);
+				AlertUi.Until(() => Application.OpenForms.Count > forms, 2000);
 				Assert.Equal("662577", c.GetActiveItem().Symbol);
 				Assert.True(Application.OpenForms.Count > forms);
 			}
@@ -140,12 +129,12 @@ namespace Workstation.Tests
 			try
 			{
 				c.Browser.RaiseHTMLNotify("ready");
-				Assert.True(PumpUntil(() => Script(c.Browser, "cluster.newdata") != null), string.Join("\n", c.Browser.EvaluatedScripts));
+				Assert.True(AlertUi.Until(() => Script(c.Browser, "cluster.newdata") != null), string.Join("\n", c.Browser.EvaluatedScripts));
 				string id = c.Cluster.ClusterId;
 				c.Browser.RaiseHTMLNotify("columns.sorted={\"last\":\"desc\"}");
 				Assert.Equal(new[] { "last-" }, c.Cluster.SortFields.ToArray());
 				Assert.NotEqual(id, c.Cluster.ClusterId);
-				Assert.True(PumpUntil(() => Script(c.Browser, "cluster.newdata").Contains(c.Cluster.ClusterId)));
+				Assert.True(AlertUi.Until(() => Script(c.Browser, "cluster.newdata").Contains(c.Cluster.ClusterId)));
 			}
 			finally
 			{
@@ -163,7 +152,7 @@ namespace Workstation.Tests
 			try
 			{
 				aiebrowser b = null;
-				Assert.True(PumpUntil(() => (b = Browser(w)) != null && b.Url != null));
+				Assert.True(AlertUi.Until(() => (b = Browser(w)) != null && b.Url != null));
 				Assert.Contains("app.ace.chat.htm?seccode=&ip=127.0.0.1:8095/chat", b.Url);
 				b.RaiseHTMLNotify("ready");
 				b.RaiseHTMLNotify("{\"type\":\"saveuser\",\"data\":{\"name\":\"dana\",\"nick\":\"dd\"}}");
