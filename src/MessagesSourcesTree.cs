@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Lanralin;
 using AccessorsCollections;
@@ -86,6 +87,7 @@ namespace Solvelin.Ace.UI
                 return;
             }
             AceMessagesManager.Instance.ReloadDefaults();
+            this.ReBuildTree();
         }
 
         private void DeleteSelectedNode()
@@ -136,7 +138,7 @@ namespace Solvelin.Ace.UI
             {
                 // Each child is deleted recursively, so every source below this group is also
                 // removed from the active set, the manager and m_SourcesNodes.
-                foreach (TreeNode tn in nodeToDelete.Nodes)
+                foreach (TreeNode tn in new List<TreeNode>(nodeToDelete.Nodes.Cast<TreeNode>()))
                 {
                     this.DeleteNode(tn);
                 }

@@ -91,6 +91,9 @@ namespace Janus.Windows.GridEX
             if (LoadingRow != null) LoadingRow(this, e);
         }
 
+        /// <summary>True while the rows are rebuilt from the data source (the current row then moves by itself).</summary>
+        protected bool BuildingRows { get { return m_Building; } }
+
         protected virtual void OnCurrentCellChanged(EventArgs e)
         {
             if (CurrentCellChanged != null) CurrentCellChanged(this, e);

@@ -33,6 +33,7 @@ namespace Solvelin.Ace.UI
         readonly HashSet<int> m_KnownIds = new HashSet<int>();
         readonly Dictionary<int, DateTime> m_HighlightUntil = new Dictionary<int, DateTime>();
         readonly Timer m_HighlightTimer = new Timer();
+        int m_SelectedId = -1;
         DateTime m_FirstFill = DateTime.MinValue;
         GridEXFormatStyle m_UnreadStyle;
         GridEXFormatStyle m_NewStyle;
@@ -354,6 +355,23 @@ namespace Solvelin.Ace.UI
         #endregion
 
         #region Mouse and commands
+
+        /// <summary>
+        /// A message the user moves to is shown in the preview, so it is marked read; a row the
+        /// grid moves to by itself while rebuilding, or the same message restored, is not.
+        /// </summary>
+        protected override void OnCurrentCellChanged(EventArgs e)
+        {
+            base.OnCurrentCellChanged(e);
+            LanralinMessage m = BuildingRows || m_RightButton ? null : GetCurrentMessage();
+            if (m == null || m.Id == m_SelectedId)
+                return;
+            m_SelectedId = m.Id;
+            if (m.Read || m_Owner.MPLayout == MessagePreviewLocation.None)
+                return;
+            AceMessagesManager.Instance.MarkMessage(m, true);
+            RestyleRows();
+        }
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
