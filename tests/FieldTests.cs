@@ -24,18 +24,27 @@ namespace Workstation.Tests
 		{
 			var left = new Queue<Func<Form, bool>>(steps);
 			var clock = Stopwatch.StartNew();
+			Exception failed = null;
 			var timer = new Timer { Interval = 50 };
 			timer.Tick += delegate
 			{
 				Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-				if (clock.Elapsed.TotalSeconds > 10)
+				if (top == null)
+					return;
+				if (failed != null || clock.Elapsed.TotalSeconds > 10)
 				{
-					if (top != null)
-						top.DialogResult = DialogResult.Cancel;
+					top.BeginInvoke((Action)top.Close);
 					return;
 				}
-				if (top != null && left.Count > 0 && left.Peek()(top))
-					left.Dequeue();
+				try
+				{
+					if (left.Count > 0 && left.Peek()(top))
+						left.Dequeue();
+				}
+				catch (Exception e)
+				{
+					failed = e;
+				}
 			};
 			timer.Start();
 			try
@@ -46,6 +55,7 @@ namespace Workstation.Tests
 			{
 				timer.Dispose();
 			}
+			Assert.Null(failed);
 			Assert.Empty(left);
 		}
 
@@ -153,7 +163,7 @@ namespace Workstation.Tests
 					symbol = Control<TextBox>(f, "m_FieldSymbol").Text;
 					caption = Control<TextBox>(f, "m_FieldCaption").Text;
 					format = Control<ComboBox>(f, "m_FieldFormatter").Text;
-					f.DialogResult = DialogResult.Cancel;
+					Later(f, f.Close);
 					return true;
 				});
 			Assert.Equal("stoploss", symbol);
