@@ -534,7 +534,7 @@ namespace Solvelin.Ace.UI
                 return " Bad or empty xml";
             }
             m_SourcesRootGroup.Name = reader.Value;
-            AceMessagesSourcesGroup lastGroup = null;
+            Stack<AceMessagesSourcesGroup> lastGroups = new Stack<AceMessagesSourcesGroup>();
             AceMessagesSourcesGroup sourceGroup = m_SourcesRootGroup;
             while (reader.Read())
             {
@@ -556,8 +556,11 @@ namespace Solvelin.Ace.UI
                         AceMessagesSourcesGroup group = new AceMessagesSourcesGroup(nodeName, feedType);
                         sourceGroup.SubGroups.Add(group);
 
-                        lastGroup = sourceGroup;
-                        sourceGroup = group;
+                        if (!reader.IsEmptyElement)
+                        {
+                            lastGroups.Push(sourceGroup);
+                            sourceGroup = group;
+                        }
                     }
                     else if (String.Compare(nodeName, "RssFeed", true) == 0)
                     {
@@ -584,9 +587,9 @@ namespace Solvelin.Ace.UI
                 }
 
                 if (reader.NodeType == XmlNodeType.EndElement &&
-                    String.Compare(nodeName, "Group", true) == 0 && lastGroup != null)
+                    String.Compare(nodeName, "Group", true) == 0 && lastGroups.Count > 0)
                 {
-                    sourceGroup = lastGroup;
+                    sourceGroup = lastGroups.Pop();
                 }
             }
             using (TimedLock tl = TimedLock.Lock(m_SourcesById))

@@ -156,6 +156,50 @@ namespace Workstation.Tests
 		}
 
 		[Fact]
+		public void AGroupBesideANestedGroupStaysInPlaceAfterARestart()
+		{
+			AceMessagesManager manager = Manager();
+			var chooser = (MessagesSourceChooser)MziControlHelper.OpenFloating(typeof(MessagesSourceChooser));
+			MessagesSourceChooser again = null;
+			try
+			{
+				MessagesSourcesTree sources = AlertUi.Field<MessagesSourcesTree>(chooser, "m_SourcesTree");
+				TreeView tree = AlertUi.Field<TreeView>(sources, "m_Tree");
+				Action<TreeNode, string> addGroup = (parent, name) =>
+				{
+					tree.SelectedNode = parent;
+					chooser.MenuClick("", "AddGroup", null);
+					TreeNode group = tree.SelectedNode;
+					group.EndEdit(true);
+					AlertUi.Call(sources, "HandleFeedsTreeAfterLabelEdit", tree, new NodeLabelEditEventArgs(group, name));
+					group.Text = name;
+				};
+				addGroup(Node(tree, "חדשות"), "פנימית");
+				addGroup(tree.Nodes[0].Nodes[0], "חיצונית");
+
+				// A restart reads the tree back from the service.
+				AlertUi.Call(manager, "LoadSourcesTree", false);
+				again = (MessagesSourceChooser)MziControlHelper.OpenFloating(typeof(MessagesSourceChooser));
+				TreeView reread = AlertUi.Field<TreeView>(AlertUi.Field<MessagesSourcesTree>(again, "m_SourcesTree"), "m_Tree");
+				Assert.Equal("חדשות", Node(reread, "פנימית").Parent.Text);
+				Assert.Equal(reread.Nodes[0].Nodes[0], Node(reread, "חיצונית").Parent);
+				Assert.NotEmpty(Node(reread, "חדשות").Nodes.Cast<TreeNode>().Where(n => n.Tag is AceMessageSource));
+			}
+			finally
+			{
+				MessagesSourceChooser last = again ?? chooser;
+				TreeView t = AlertUi.Field<TreeView>(AlertUi.Field<MessagesSourcesTree>(last, "m_SourcesTree"), "m_Tree");
+				foreach (string name in new[] { "פנימית", "חיצונית" }.Where(n => Node(t, n) != null))
+				{
+					t.SelectedNode = Node(t, name);
+					last.MenuClick("", "DeleteItem", null);
+				}
+				chooser.FindForm().Close();
+				again?.FindForm().Close();
+			}
+		}
+
+		[Fact]
 		public void AnEmptySourceAddressIsRefused()
 		{
 			AceMessagesManager manager = Manager();
