@@ -430,6 +430,7 @@ namespace Solvelin.Ace
 			get
 			{
 				List<MziControlDescription> list = new List<MziControlDescription>(GetDescriptions().Values);
+				list.RemoveAll(x => x.Type == typeof(FRSpread)); // the spreadsheet opens with an export
 				list.Sort((a, b) =>
 				{
 					int c = string.Compare(a.Category, b.Category, StringComparison.CurrentCulture);
