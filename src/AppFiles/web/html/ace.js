@@ -13,7 +13,9 @@ function aceParse(data) {
   var s = data.replace(/^\s+|\s+$/g, '');
   if (s === '') return {};
   if (s.charAt(0) !== '{' && s.charAt(0) !== '[' && s.charAt(0) !== '"') s = '{' + s + '}';
-  try { return JSON.parse(s); } catch (e) { return data; }
+  try { return JSON.parse(s); } catch (e) { }
+  // The host writes JavaScript literals (a format's "\%"), which JSON refuses.
+  try { return Function('return ' + s)(); } catch (e) { return data; }
 }
 
 function OnAceMessage(msg) {
@@ -32,7 +34,7 @@ ace.on['cluster.newdata'] = ace.on['cluster.updates'] = function (d) {
   var u = d.GetClusterUpdatesResult || d, cells = u.Cells || [];
   for (var i = 0; i < cells.length; i++) {
     var c = cells[i], row = ace.rows[c.Row] || (ace.rows[c.Row] = {});
-    var col = ace.columns[c.Column];
+    var col = ace.columns[c.Column - 1]; // column 0 is the row's item
     row[col ? col.Symbol : c.Column] = c.Value;
   }
   if (ace.show) ace.show(u);
