@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -89,6 +90,38 @@ namespace Workstation.Tests
 				Assert.True(AlertUi.Until(() => Script(c.Browser, "cluster.newdata") != null), string.Join("\n", c.Browser.EvaluatedScripts));
 				Assert.Contains("\"info\":\"details\"", Script(c.Browser, "ppd.load"));
 				Assert.Contains("\"symbol\": \"629014\"", Script(c.Browser, "cluster.newdata"));
+			}
+			finally
+			{
+				Close(c);
+			}
+		}
+
+		[Fact]
+		public void HtmlDetailsExportsThePagesTableToTheSpreadsheet()
+		{
+			HtmlDetails c = Open<HtmlDetails>();
+			string folder = Lanralin.AceFile.Instance.CreateUserFolder(null, "Export");
+			int forms = Application.OpenForms.Count;
+			try
+			{
+				c.ReplaceActiveItem(new Item("629014"));
+				Assert.True(AlertUi.Until(() => c.Browser.Url != null && c.Browser.Url.Contains("seccode=629014")), c.Browser.Url);
+				c.Browser.RaiseHTMLNotify("ready");
+				c.Browser.RaiseHTMLNotify("setexcelcommands");
+				ICommand export = c.GetCurrentCommands(null).Last();
+				Assert.True(export.Visible);
+				// "תמונת מצב", then "תמונת מצב חיצוני": each asks the page, which answers with its table.
+				foreach (string kind in new[] { "doexport", "doexportex" })
+				{
+					string[] before = Directory.GetFiles(folder);
+					export.SubCommands[kind == "doexport" ? 0 : 1].Execute();
+					Assert.NotNull(Script(c.Browser, kind.Replace("do", "db")));
+					c.Browser.RaiseHTMLNotify(kind + ":{\"data\":[{\"name\":\"629014\",\"table\":[{\"name\":\"last\",\"rows\":[{\"col\":0,\"row\":0,\"value\":\"שער\"},{\"col\":1,\"row\":0,\"value\":\"5,650.00\"}]}]}]}");
+					string file = Directory.GetFiles(folder).Except(before).Single();
+					Assert.Equal("שער,\"5,650.00\"", File.ReadAllLines(file)[0]);
+					Assert.Equal(forms, Application.OpenForms.Count);
+				}
 			}
 			finally
 			{
