@@ -892,11 +892,11 @@ namespace Solvelin.Ace.UI
             XlsFieldReference efr2;//Compare with them vs - case A B 
             // All fields that read the same sheet must share one key reference. Sheet names are
             // compared ignoring case, so "Sheet1" and "sheet1" count as the same sheet. The field
-            // being edited is skipped by symbol, so it is never compared with its own old
-            // reference.
+            // being edited is skipped by symbol, and a new field's placeholder, which has no
+            // symbol yet, is skipped too, so it is never compared with its own old reference.
             foreach (UserFieldInfo fi in m_FieldsInfo)
             {
-                if (fi.Symbol != fieldSymbol)
+                if (fi.Symbol != fieldSymbol && !String.IsNullOrEmpty(fi.Symbol))
                 {
                     efr2 = fi.Reference;
                     if (efr2 != null && String.Compare(sheet, efr2.KeyRef.SheetName, true) == 0 && (! efr.KeyRef.Equals(efr2.KeyRef)))

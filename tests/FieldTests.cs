@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Windows.Forms;
 using Lanralin.Core;
@@ -12,7 +14,8 @@ using Xunit;
 namespace Workstation.Tests
 {
 	/// <summary>
-	/// J4: FieldChooser search and pick; a storage created with StorageForm, then read back for edit.
+	/// J4: FieldChooser search and pick; a storage created with StorageForm, then read back for edit;
+	/// an Excel storage created with XlsStorageForm.
 	/// </summary>
 	public class FieldTests
 	{
@@ -169,6 +172,57 @@ namespace Workstation.Tests
 			Assert.Equal("stoploss", symbol);
 			Assert.Equal("סטופ לוס", caption);
 			Assert.Equal("2 ספרות עשרוניות", format);
+		}
+
+		/// <summary>A one-sheet workbook (Sheet1) of the given rows: inline text or numbers.</summary>
+		static void WriteBook(string path, params object[][] rows)
+		{
+			string ns = "xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"";
+			string rel = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
+			var files = new Dictionary<string, string>
+			{
+				["xl/workbook.xml"] = "<workbook " + ns + " xmlns:r=\"" + rel + "\"><sheets><sheet name=\"Sheet1\" sheetId=\"1\" r:id=\"rId1\"/></sheets></workbook>",
+				["xl/_rels/workbook.xml.rels"] = "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">" +
+					"<Relationship Id=\"rId1\" Type=\"" + rel + "/worksheet\" Target=\"worksheets/sheet1.xml\"/></Relationships>",
+				["xl/worksheets/sheet1.xml"] = "<worksheet " + ns + "><sheetData>" + string.Concat(rows.Select((r, i) => "<row r=\"" + (i + 1) + "\">" +
+					string.Concat(r.Select(v => v is string ? "<c t=\"inlineStr\"><is><t>" + v + "</t></is></c>" : "<c><v>" + v + "</v></c>")) + "</row>")) + "</sheetData></worksheet>",
+			};
+			using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
+				foreach (var f in files)
+					using (var w = new StreamWriter(zip.CreateEntry(f.Key).Open()))
+						w.Write(f.Value);
+		}
+
+		[Fact]
+		public void XlsStorageFromRowTwoReadsTheSheet()
+		{
+			App.Start();
+			string book = Path.Combine(Path.GetTempPath(), "targets-" + Guid.NewGuid().ToString("N") + ".xlsx");
+			WriteBook(book, new object[] { "נייר", "יעד" }, new object[] { 629014, 5800 }, new object[] { 273011, 71000 });
+			var web = (WebBrowserControl)MziControlHelper.OpenFloating(typeof(WebBrowserControl));
+			FieldChooser chooser = web.OpenFieldChooser(null);
+
+			Modal(() => chooser.MenuClick("", "CreateXlsStorage", ""),
+				f =>
+				{
+					// The sheet's values start at row 2, under a header row.
+					var form = f as XlsStorageForm;
+					if (form == null)
+						return false;
+					Control<TextBox>(form, "m_OpneDataFileTextBox").Text = book;
+					Control<TextBox>(form, "m_StorageSymbol").Text = "targets";
+					Control<TextBox>(form, "m_FieldSymbol").Text = "xlstarget";
+					Control<TextBox>(form, "m_FieldCaption").Text = "יעד מאקסל";
+					Control<TextBox>(form, "m_RowStart").Text = "2";
+					Later(form, Control<Button>(form, "m_CreateField").PerformClick);
+					return true;
+				});
+			File.Delete(book);
+
+			string err;
+			CellArrayResponse values = AceBase.GetClusterData("select xlstarget from 273011+629014 headers none,nototal", out err);
+			// The header row, then each item's name and the value in its row of the sheet.
+			Assert.Equal(new object[] { "יעד מאקסל", "נייס", "71000", "טבע", "5800" }, values.Cells.Select(c => c.Value));
 		}
 	}
 }

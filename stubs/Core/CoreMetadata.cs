@@ -1,12 +1,15 @@
 // Stand-in for the core market-data server (part): accounts and holdings, the parameters tree
-// and inflation sets, user storages and formula fields (metadata read and written), popup
-// message groups and day history.
+// and inflation sets, user storages and formula fields (metadata read and written; an Excel
+// storage's values read from its workbook with ExcelDataReader), popup message groups and day
+// history.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
+using ExcelDataReader;
 using Lanralin.Core;
 using Lanralin.CoreClient;
 
@@ -350,6 +353,14 @@ namespace Lanralin.CoreServer
 				if (old != null && old.Values != null && def.Values != null)
 					foreach (var kv in old.Values)
 						def.Values[kv.Key] = kv.Value;
+				XlsFieldReference xr;
+				if (def.Values != null && info.FileType == UserFileType.Xls && f.HasAttribute("FieldKeyRef") &&
+					XlsFieldReference.TryParse(f.GetAttribute("FieldKeyRef"), f.GetAttribute("FieldColumn"), out xr) == null)
+				{
+					string err = ReadSheetValues(info, xr, def);
+					if (err != null)
+						return err;
+				}
 				defs.Add(def);
 			}
 			UserFileRec previous;
@@ -374,6 +385,49 @@ namespace Lanralin.CoreServer
 				rec.Xml.RemoveChild(vals);
 			m_UserFiles[info.Symbol] = rec;
 			RebuildUserChains();
+			return null;
+		}
+
+		/// <summary>
+		/// Reads an Excel storage field's values from the storage's workbook: from the key
+		/// reference's first row on, the item in its column, the value in the field's column (and
+		/// the account in the account column). Returns null or an error text.
+		/// </summary>
+		static string ReadSheetValues(UserFileInfo info, XlsFieldReference xr, FieldDef def)
+		{
+			var rows = new List<object[]>();
+			try
+			{
+				using (FileStream fs = File.Open(info.DataFileName ?? string.Empty, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+				using (IExcelDataReader r = ExcelReaderFactory.CreateReader(fs))
+				{
+					while (!string.Equals(r.Name, xr.KeyRef.SheetName, StringComparison.OrdinalIgnoreCase))
+						if (!r.NextResult())
+							return "הגליון לא נמצא בקובץ: " + xr.KeyRef.SheetName;
+					while (r.Read())
+					{
+						var row = new object[r.FieldCount];
+						for (int i = 0; i < row.Length; i++)
+							row[i] = r.GetValue(i);
+						rows.Add(row);
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				return "לא ניתן לקרוא את קובץ האקסל: " + ex.Message;
+			}
+			Func<object[], string, string> cell = (row, col) =>
+			{
+				int i = col == null ? -1 : col.Aggregate(0, (n, c) => n * 26 + c - 'A' + 1) - 1;
+				return i >= 0 && i < row.Length && row[i] != null ? Convert.ToString(row[i], CultureInfo.InvariantCulture).Trim() : string.Empty;
+			};
+			foreach (object[] row in rows.Skip(xr.KeyRef.FirstRow - 1))
+			{
+				string symbol = cell(row, xr.KeyRef.ItemColumn), value = cell(row, xr.FieldColumn);
+				if (symbol.Length > 0 && value.Length > 0)
+					def.Values[StorageKeyFor(symbol, info, cell(row, xr.KeyRef.ContextColumn))] = ParseTyped(def.Info.DataTypeString, value);
+			}
 			return null;
 		}
 
