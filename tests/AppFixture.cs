@@ -24,6 +24,8 @@ namespace Workstation.Tests
 				Directory.CreateDirectory(user);
 				Environment.SetEnvironmentVariable("ACE_USERDATA", user);
 				s_Bar = Program.Start();
+				// Shown, as Application.Run shows it in Program.Main.
+				s_Bar.Show();
 			}
 			return s_Bar;
 		}

@@ -12,9 +12,12 @@ namespace Workstation.Tests
 {
 	public class ParameterTests
 	{
+		/// <summary>The symbol, name and value the editor showed when it opened.</summary>
+		static string[] s_Shown;
+
 		/// <summary>
 		/// Runs show (a modal editor); each tick closes a message box, counting it, or fills the
-		/// editor with the next step's symbol, name and value and presses OK.
+		/// editor with the next step's symbol (null: the one shown), name and value and presses OK.
 		/// </summary>
 		static int Drive(Action show, params string[][] steps)
 		{
@@ -33,10 +36,13 @@ namespace Workstation.Tests
 					else if (editor != null && step < steps.Length)
 					{
 						string[] v = steps[step++];
-						if (v[0] != null)
-							editor.Controls.Find("m_ParameterSymbol", true)[0].Text = v[0];
-						editor.Controls.Find("m_ParameterName", true)[0].Text = v[1];
-						editor.Controls.Find("m_ParameterValue", true)[0].Text = v[2];
+						Control[] boxes = { editor.Controls.Find("m_ParameterSymbol", true)[0], editor.Controls.Find("m_ParameterName", true)[0],
+							editor.Controls.Find("m_ParameterValue", true)[0] };
+						if (step == 1)
+							s_Shown = boxes.Select(b => b.Text).ToArray();
+						boxes[0].Text = v[0] ?? s_Shown[0];
+						boxes[1].Text = v[1];
+						boxes[2].Text = v[2];
 						// Clicked after the tick returns, so the timer ticks on inside the message box.
 						editor.BeginInvoke(new Action(((Button)editor.Controls.Find("m_OK", true)[0]).PerformClick));
 					}
@@ -53,20 +59,23 @@ namespace Workstation.Tests
 		public void ParameterEditorCreatesAndEditsAUserParameterAndRefusesBadSymbols()
 		{
 			App.Start();
-			ParamTreeHelper helper = ParamTreeHelper.Instance;
-			helper.UpdateParametersTreeXml();
-			string symbol, name;
-			helper.GetNewParamDefaults(out symbol, out name);
+			// A helper first used after the start connected, as ParamChooser's menu opens the editor.
+			ParamTreeHelper helper = new ParamTreeHelper();
 			int refused = Drive(() => ParameterEditor.Create(helper),
 				new[] { "taxrate", "Taken", "1" },
 				new[] { "bad symbol", "Spaced", "1" },
-				new[] { symbol, "Spread", "1.5" });
+				new[] { null, "Spread", "1.5" });
 			Assert.Equal(2, refused);
+			// A new parameter's defaults: the next free user symbol, its name and 0.
+			string symbol = s_Shown[0];
+			Assert.Matches("^uparam[0-9]+$", symbol);
+			Assert.Equal(new[] { "פרמטר משתמש " + symbol.Substring(6), "0" }, s_Shown.Skip(1));
+			Assert.Equal("1.5", CoreClient.Instance.GetParamValue("", "userparams/" + symbol));
 			Assert.Equal(0, Drive(() => ParameterEditor.Edit(helper, symbol), new[] { null, "Spread bp", "2.25" }));
 			string header, value;
 			Assert.True(helper.GetUserParamValues(symbol, out header, out value));
 			Assert.Equal("Spread bp", header);
-			Assert.Equal("2.25", value);
+			Assert.Equal("2.25", CoreClient.Instance.GetParamValue("", "userparams/" + symbol));
 		}
 
 		[Fact]

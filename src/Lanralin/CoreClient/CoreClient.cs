@@ -171,13 +171,25 @@ namespace Lanralin.CoreClient
 			get { return m_Server != null; }
 		}
 
+		/// <summary>
+		/// A user registered after the connect gets at once what the connect gave the others:
+		/// OnConnected, OnPermissions and the session's core info.
+		/// </summary>
 		public void RegisterCoreClientUser(ICoreClientBase user)
 		{
 			lock (m_Sync)
 			{
-				if (user != null && !m_Users.Contains(user))
-					m_Users.Add(user);
+				if (user == null || m_Users.Contains(user))
+					return;
+				m_Users.Add(user);
 			}
+			if (!Connected)
+				return;
+			Call(user.OnConnected);
+			Call(user.OnPermissions);
+			XElement info = m_Session.Element("CoreInfo");
+			if (info != null && user is ICoreInfoUser)
+				Call(() => ((ICoreInfoUser)user).ProcessResult(info));
 		}
 
 		public void UnRegisterCoreClientUser(ICoreClientBase user)
