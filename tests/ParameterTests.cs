@@ -88,6 +88,7 @@ namespace Workstation.Tests
 				Application.DoEvents();
 				aiebrowser browser = (aiebrowser)typeof(WebBrowserControl)
 					.GetField("browser_", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(control);
+				Assert.Contains("/web/html/app.ace.infset.htm?", browser.Url);
 				browser.RaiseHTMLNotify("ready");
 				browser.RaiseHTMLNotify("{\"type\":\"infsetcmd\",\"data\":{\"id\":\"stress\",\"name\":\"Stress\",\"info\":\"add\"}}");
 				Assert.Contains(CoreClient.Instance.GetInflationSets(), s => s == "stress,Stress");

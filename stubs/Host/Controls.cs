@@ -683,7 +683,8 @@ namespace Solvelin.Ace
 
 		/// <summary>
 		/// Shows the control in a new floating window (of the application's mesh) and activates it;
-		/// a hidden window is kept minimized and out of the task bar.
+		/// a hidden window is kept minimized and out of the task bar. The inflation sets control,
+		/// whose page waits for the host, is then started on its page.
 		/// </summary>
 		public static IMziControl OpenFloatingControl(IMziControl control, Size size, bool hidden)
 		{
@@ -697,6 +698,8 @@ namespace Solvelin.Ace
 			MziFrameWin.Open(null, article, hidden);
 			article.ActivateSelected();
 			SetActive(c);
+			if (control is InfSetControl)
+				((InfSetControl)control).StartNavigate();
 			return control;
 		}
 

@@ -245,6 +245,7 @@ namespace Solvelin.Ace.UI
         {
             base.OnLoad(e);
             m_Control.ActiveStatus = true;
+            m_Control.StartNavigate();
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
