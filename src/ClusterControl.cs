@@ -362,6 +362,7 @@ namespace Solvelin.Ace.UI
         private void HandleActiveControlChanged(object sender, EventArgs e)
         {
             ChangeMziControl();
+            SetItemsGrid();
         }
 
         private void HandleItemsListCellMouseDown(object sender,

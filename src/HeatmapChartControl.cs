@@ -50,6 +50,7 @@ namespace Solvelin.Ace.UI
 
     public HeatmapChartControl() : base(AceBase.ApplicationOptions.HeatmapChartPage)
     {
+      IsSingleItem = false;
     }
 
     protected override void DoItemNavigate(Item it)

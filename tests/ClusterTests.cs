@@ -100,6 +100,27 @@ namespace Workstation.Tests
 		}
 
 		[Fact]
+		public void ItemPickedThroughTheTitleLinkReplacesItsItem()
+		{
+			App.Start();
+			var messages = (AceRTControlBase)MziControlHelper.OpenFloating(typeof(AceMessagesControl));
+			Drop(messages, CommonDragArgs.MakeData(new ItemList { new Item("629014"), new Item("273011") }));
+			Type type = typeof(AceRTControlBase).Assembly.GetType("Solvelin.Ace.UI.ClusterControl");
+			var editor = (AceRTControlBase)MziControlHelper.OpenTool(messages, AceControlsManager.Instance.GetMziControlDescription(type));
+			DataGridView rows = ChooserTests.Get<DataGridView>(editor, "m_ItemsList");
+
+			// Teva's link in the title opens the item chooser on Teva; Bezeq is picked in its place.
+			messages.NotifyEvent(new AceApplicationEventArgs(AceApplicationEventType.TooltipLinkClicked, new TitleBarCaptionEventArgs("Item-629014", "טבע")));
+			var chooser = (ItemChooser)MziControlHelper.OpenTool(typeof(ItemChooser));
+			ChooserTests.Get<TextBoxBase>(chooser, "m_SearchBox").Text = "Bezeq";
+			ChooserTests.DoubleClick(ChooserTests.Get<DataGridView>(chooser, "m_SearchResultsGrid"), 3, 0);
+			Assert.EndsWith("from 230011+273011", messages.Cluster.Query);
+			Assert.Equal(new[] { "230011", "273011" }, rows.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[1].Value));
+			Assert.Equal("230011", messages.GetActiveItem().Symbol);
+			messages.FindForm().Close();
+		}
+
+		[Fact]
 		public void ControlsSyncedToTheArticleFollowThePickedItem()
 		{
 			App.Start();

@@ -122,6 +122,41 @@ namespace Workstation.Tests
 			}
 		}
 
+		static void Drop(AceRTControlBase c, IDataObject data)
+		{
+			c.DropTheDrag(c, new DragEventArgs(data, 0, 0, 0, DragDropEffects.All, DragDropEffects.Copy));
+		}
+
+		[Fact]
+		public void ItemsAndFieldsDroppedReachThePage()
+		{
+			HeatmapChartControl map = Open<HeatmapChartControl>();
+			HtmlJackGrid grid = Open<HtmlJackGrid>();
+			try
+			{
+				// Two items dragged from the item chooser onto the heatmap come to its page as tiles
+				// with their values.
+				Assert.True(map.SetCluster("select name,symbol,market_value,last,percentchange headers none,nototal"));
+				map.Browser.RaiseHTMLNotify("ready");
+				foreach (string symbol in new[] { "629014", "230011" })
+					Drop(map, CommonDragArgs.MakeData(new Lanralin.CoreClient.ItemList { Lanralin.CoreClient.CoreClient.Instance.GetItemInfo(symbol) }));
+				Assert.True(AlertUi.Until(() => Script(map.Browser, "cluster.newdata").Contains("\"Row\":2")), Script(map.Browser, "cluster.newdata"));
+				Assert.Contains("\"Value\":\"5,650.00\"", Script(map.Browser, "cluster.newdata"));
+				Assert.Contains("\"Value\":\"498.00\"", Script(map.Browser, "cluster.newdata"));
+
+				// A field dragged from the field chooser onto the grid comes to its page as a column.
+				grid.Browser.RaiseHTMLNotify("ready");
+				var fields = new FieldInfoList { Lanralin.CoreClient.CoreClient.Instance.GetFieldInfo("volume") };
+				Drop(grid, (IDataObject)typeof(FieldChooser).GetMethod("GetDragData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { fields, null }));
+				Assert.True(AlertUi.Until(() => Script(grid.Browser, "cluster.columns").Contains("volume")), Script(grid.Browser, "cluster.columns"));
+			}
+			finally
+			{
+				Close(map);
+				Close(grid);
+			}
+		}
+
 		[Fact]
 		public void JackGridTakesItsSortFromThePage()
 		{

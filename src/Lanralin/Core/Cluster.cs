@@ -53,8 +53,9 @@ namespace Lanralin.Core
 	/// <summary>
 	/// A query over securities and fields, in the text form
 	/// "select f1,f2 from A+B-C where expr top 10 by f sort f-,g bounds 0,50,-1,-1 headers none,nototal context {account:5}".
-	/// Every clause is optional. Query caches the text; edits through the methods clear it, and
-	/// callers that edit Elements or Columns directly set Query to null.
+	/// Every clause is optional. Query gives a text set (by Parse or the setter) only while the
+	/// parts still read the same; once they change, also directly in Elements or Columns, it is
+	/// built from the parts as they stand.
 	/// </summary>
 	public class Cluster
 	{
@@ -77,6 +78,7 @@ namespace Lanralin.Core
 		internal static readonly string[] Operators = { "+", "-", "&", "<", "/", "$&", "$+" };
 
 		string m_Query;
+		string m_QueryParts;
 		HashSet<string> m_HeadersOption = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 		TopOperator m_TopOperator;
 		int m_TopCount;
@@ -114,17 +116,20 @@ namespace Lanralin.Core
 		}
 
 		/// <summary>
-		/// The cluster text. Null is never returned: a cleared text is rebuilt from the parts.
+		/// The cluster text. Null is never returned: a cleared or outdated text is rebuilt from the parts.
 		/// </summary>
 		public string Query
 		{
 			get
 			{
-				if (m_Query == null)
-					m_Query = Build();
-				return m_Query;
+				string built = Build();
+				return m_Query != null && m_QueryParts == built ? m_Query : built;
 			}
-			set { m_Query = value; }
+			set
+			{
+				m_Query = value;
+				m_QueryParts = value == null ? null : Build();
+			}
 		}
 
 		public override string ToString()
@@ -326,7 +331,7 @@ namespace Lanralin.Core
 			RowEnd = tmp.RowEnd;
 			ColumnStart = tmp.ColumnStart;
 			ColumnEnd = tmp.ColumnEnd;
-			m_Query = text ?? string.Empty;
+			Query = text ?? string.Empty;
 		}
 
 		void ParseInto(string text)

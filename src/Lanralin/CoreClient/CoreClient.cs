@@ -18,6 +18,8 @@ namespace Lanralin.CoreClient
 		static readonly CoreClient s_Instance = new CoreClient();
 
 		readonly object m_Sync = new object();
+		readonly object m_Renew = new object();
+		System.Threading.Timer m_TakeUp;
 		readonly List<ICoreClientBase> m_Users = new List<ICoreClientBase>();
 		readonly List<ClientCluster> m_Clusters = new List<ClientCluster>();
 		readonly Dictionary<string, ClientCluster> m_ById = new Dictionary<string, ClientCluster>();
@@ -90,6 +92,8 @@ namespace Lanralin.CoreClient
 				m_LastHierarchyStamp = null;
 				m_Status = ConnectionStatus.Connected;
 				users = new List<ICoreClientBase>(m_Users);
+				if (m_TakeUp == null)
+					m_TakeUp = new System.Threading.Timer(TakeUpChangedClusters, null, 250, 250);
 			}
 			if (DEBUG)
 				Logger.WriteVerbose("CoreClient connected to {0} as {1}", address, userId);
@@ -480,40 +484,63 @@ namespace Lanralin.CoreClient
 				return new List<ClientCluster>(m_Clusters);
 		}
 
+		/// <summary>
+		/// Callers change a registered cluster's parts in place (items or fields dropped, an item
+		/// replaced) without asking for a new id: a cluster whose text no longer reads as it was
+		/// registered is registered again here, a few times a second.
+		/// </summary>
+		void TakeUpChangedClusters(object state)
+		{
+			foreach (ClientCluster c in Clusters())
+				if (c.HasServerId && c.RegisteredQuery != null)
+					Call(() => RenewClusterId(c, false));
+		}
+
 		internal void RenewClusterId(ClientCluster c, bool force)
 		{
-			string query = c.Query;
-			string oldId;
-			lock (m_Sync)
+			string query, id = null, error = null;
+			ICoreServer server;
+			// One renewal at a time, as the take-up timer runs beside the callers.
+			lock (m_Renew)
 			{
-				if (!c.Registered || !Connected)
-					return;
-				if (!force && c.HasServerId && c.RegisteredQuery == query)
-					return;
-				oldId = c.HasServerId ? c.ClusterId : null;
+				query = c.Query;
+				string oldId;
+				lock (m_Sync)
+				{
+					if (!c.Registered || !Connected)
+						return;
+					if (!force && c.HasServerId && c.RegisteredQuery == query)
+						return;
+					oldId = c.HasServerId ? c.ClusterId : null;
+					if (oldId != null)
+						m_ById.Remove(oldId);
+				}
+				server = Server;
 				if (oldId != null)
-					m_ById.Remove(oldId);
+					server.UnregisterCluster(oldId);
+				c.ResetData();
+				try
+				{
+					id = server.RegisterCluster(this, query);
+				}
+				catch (Exception ex)
+				{
+					error = ex.Message;
+				}
+				lock (m_Sync)
+				{
+					c.RegisteredQuery = error == null ? query : null;
+					if (error == null)
+					{
+						c.ClusterId = id;
+						m_ById[id] = c;
+					}
+				}
 			}
-			ICoreServer server = Server;
-			if (oldId != null)
-				server.UnregisterCluster(oldId);
-			c.ResetData();
-			string id;
-			try
+			if (error != null)
 			{
-				id = server.RegisterCluster(this, query);
-			}
-			catch (Exception ex)
-			{
-				c.RegisteredQuery = null;
-				Call(() => c.Owner.OnClusterError(ex.Message));
+				Call(() => c.Owner.OnClusterError(error));
 				return;
-			}
-			lock (m_Sync)
-			{
-				c.ClusterId = id;
-				c.RegisteredQuery = query;
-				m_ById[id] = c;
 			}
 			if (DEBUG)
 				Logger.WriteVerbose("CoreClient: cluster {0} = {1}", id, query);
