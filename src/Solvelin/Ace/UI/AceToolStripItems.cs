@@ -220,6 +220,7 @@ namespace Solvelin.Ace.UI
             m_Timer.Interval = ApplyDelay;
             m_Timer.Tick += HandleTimerTick;
             RefreshValue();
+            GC.SuppressFinalize(this); // Dispose(false) on the finalizer thread would dispose the UI thread's text box
         }
 
         protected override void OnTextChanged(EventArgs e)
@@ -291,8 +292,8 @@ namespace Solvelin.Ace.UI
         {
             m_Binding = new ToolPropertyBinding(this, control, property, RefreshValue);
             ToolTipText = m_Binding.Caption;
-            AutoSize = false;
-            Width = 300;
+            GC.SuppressFinalize(this); // Dispose(false) on the finalizer thread would dispose the UI thread's text box
+            TextBox.MinimumSize = new Size(300, 0);
             RefreshValue();
         }
 
