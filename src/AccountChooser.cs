@@ -538,8 +538,8 @@ namespace Solvelin.Ace.UI
 
 		private void m_SearchBox_LostFocus(object sender, EventArgs e)
 		{
-			// keep the search results visible if they took the focus
-			if (m_SearchResultsGrid.Focused)
+			// keep the search results visible if they took the focus or are being clicked
+			if (m_SearchResultsGrid.Focused || m_SearchResultsGrid.RectangleToScreen(m_SearchResultsGrid.ClientRectangle).Contains(MousePosition))
 				return;
 
 			m_SearchResultsGrid.Hide();

@@ -283,7 +283,7 @@ namespace Solvelin.Ace.UI
 
     void m_SearchBox_LostFocus(object sender, EventArgs e)
     {
-      if (m_SearchResultsGrid.Focused)
+      if (m_SearchResultsGrid.Focused || m_SearchResultsGrid.RectangleToScreen(m_SearchResultsGrid.ClientRectangle).Contains(MousePosition))
       {
         return;
       }
