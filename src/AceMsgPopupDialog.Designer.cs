@@ -27,7 +27,7 @@ namespace Solvelin.Ace.UI
             this.m_MsgLink.TabIndex = 0;
             this.m_MsgLink.TabStop = true;
             this.m_MsgLink.Text = "Link msg";
-            this.m_MsgLink.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            this.m_MsgLink.TextAlign = System.Drawing.ContentAlignment.TopLeft;
             this.m_MsgLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.m_MsgLink_LinkClicked);
             // 
             // m_Ok

@@ -220,7 +220,7 @@ namespace Solvelin.Ace.UI
 			this.fieldVal.TabIndex = 3;
 			this.fieldVal.TabStop = true;
 			this.fieldVal.Text = "מחזור";
-			this.fieldVal.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+			this.fieldVal.TextAlign = System.Drawing.ContentAlignment.TopLeft;
 			this.fieldVal.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.val_LinkClicked);
 			// 
 			// AceParamFieldCtrl

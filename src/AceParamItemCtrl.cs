@@ -213,7 +213,7 @@ namespace Solvelin.Ace.UI
 			this.itemVal.TabIndex = 3;
 			this.itemVal.TabStop = true;
 			this.itemVal.Text = "טבע";
-			this.itemVal.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+			this.itemVal.TextAlign = System.Drawing.ContentAlignment.TopLeft;
 			this.itemVal.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.val_LinkClicked);
 			// 
 			// AceParamItemCtrl

@@ -576,7 +576,7 @@ namespace Solvelin.Ace.UI
 			this.m_SampleLabel.Location = new System.Drawing.Point(6, 16);
 			this.m_SampleLabel.Name = "m_SampleLabel";
 			this.m_SampleLabel.RightToLeft = System.Windows.Forms.RightToLeft.No;
-			this.m_SampleLabel.Size = new System.Drawing.Size(182, 12);
+			this.m_SampleLabel.Size = new System.Drawing.Size(182, 16);
 			this.m_SampleLabel.TabIndex = 0;
 			// 
 			// m_ListBoxCellType

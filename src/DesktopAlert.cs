@@ -840,7 +840,7 @@ namespace Solvelin.Ace.UI {
       this.m_OpenAllMessagesLink.TabIndex = 6;
       this.m_OpenAllMessagesLink.TabStop = true;
       this.m_OpenAllMessagesLink.Text = "עוד 6 ממתינות, פתח הכל";
-      this.m_OpenAllMessagesLink.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+      this.m_OpenAllMessagesLink.TextAlign = System.Drawing.ContentAlignment.TopLeft;
       this.m_OpenAllMessagesLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.HandleOpenAllMessagesLinkClicked);
       // 
       // m_ForwardPanel
