@@ -361,7 +361,8 @@ namespace Solvelin.Ace.UI
                 {
                     if(m_TabControl.TabCount == 1)
                     {
-                        Close();
+                        m_TabControl.SelectedIndexChanged -= tabControl1_SelectedIndexChanged;
+                        BeginInvoke((MethodInvoker)Close);
                         return;
                     }
                     m_TabControl.SelectedIndex = m_TabControl.SelectedIndex - 1;
