@@ -154,6 +154,34 @@ namespace Workstation.Tests
 			}
 		}
 
+		/// <summary>
+		/// AlertEditor opened from the main window's Controls menu with no item: cancelling its
+		/// template dialog once closes the editor, and the program goes on.
+		/// </summary>
+		[Fact]
+		public void ACancelledTemplateDialogClosesTheEditorFromTheMenuAndNotTheProgram()
+		{
+			XMziBar bar = App.Start();
+			var controls = (ToolStripMenuItem)bar.MainMenuStrip.Items[0];
+			string name = AceControlsManager.Instance.GetMziControlDescription(typeof(AlertEditor)).Name;
+			var before = MziControlHelper.GetVisibleControls("AlertEditor");
+			int asked = 0;
+			using (AlertUi.OnForms(new List<string>(), f =>
+			{
+				if (!(f is AlertTemplatesDialog))
+					return false;
+				asked++;
+				f.DialogResult = DialogResult.Cancel;
+				return true;
+			}))
+			{
+				controls.DropDownItems.Cast<ToolStripItem>().First(i => i.Text.EndsWith(": " + name)).PerformClick();
+				Assert.True(AlertUi.Until(() => MziControlHelper.GetVisibleControls("AlertEditor").All(before.Contains)));
+			}
+			Assert.Equal(1, asked);
+			Assert.False(bar.IsDisposed);
+		}
+
 		[Fact]
 		public void ANumberParameterOutOfRangeOrEmptyIsRefusedWithItsMessage()
 		{
