@@ -1,5 +1,5 @@
-// Stand-in for the workstation's servers: starts the core, message service and broker stand-ins
-// in this process, at the addresses the core's properties give (all on this machine).
+// Stand-in for the workstation's servers: starts the core's ticker, and the message service and
+// broker stand-ins in this process, at the addresses the core's properties give (all on this machine).
 using System;
 using System.IO;
 using Lanralin.CoreClient;
@@ -22,11 +22,17 @@ namespace Solvelin.Ace
 		}
 
 		/// <summary>
-		/// Starts the message service and the broker where the core says they are; the core
-		/// stand-in itself is reached through CoreClient.Connect.
+		/// Starts the message service and the broker where the core says they are, and the core
+		/// stand-in's ticker, which moves prices every LANRALIN_CORE_TICKER milliseconds (1000 by
+		/// default, 0 for none); the core itself is reached through CoreClient.Connect.
 		/// </summary>
 		public static void Start()
 		{
+			int period;
+			if (!int.TryParse(Environment.GetEnvironmentVariable("LANRALIN_CORE_TICKER"), out period))
+				period = 1000;
+			if (period > 0)
+				Lanralin.CoreServer.CoreServerHost.Open("localhost").StartTicker(period);
 			if (s_Messages == null)
 				s_Messages = MessageServer.Start(CoreClient.Instance.GetRssUrl(),
 					Path.Combine(DataFolder, "MessageService", "MessageService.xml"),

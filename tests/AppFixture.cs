@@ -23,6 +23,8 @@ namespace Workstation.Tests
 				string user = Path.Combine(Path.GetTempPath(), "workstation-tests-" + Guid.NewGuid().ToString("N"));
 				Directory.CreateDirectory(user);
 				Environment.SetEnvironmentVariable("ACE_USERDATA", user);
+				// Tests move values with SetValue: the core's ticker stays off.
+				Environment.SetEnvironmentVariable("LANRALIN_CORE_TICKER", "0");
 				s_Bar = Program.Start();
 			}
 			return s_Bar;

@@ -376,7 +376,7 @@ namespace Lanralin.CoreServer
 		ItemInfo FindInfo(string symbol)
 		{
 			if (string.IsNullOrEmpty(symbol))
-				return m_Chains[m_RootChain].Info;
+				return null;
 			ChainRec ch;
 			if (m_Chains.TryGetValue(symbol, out ch))
 				return ch.Info;
@@ -390,7 +390,7 @@ namespace Lanralin.CoreServer
 			symbol = CoreSymbol(symbol, out ctx);
 			lock (m_Lock)
 			{
-				ItemInfo ii = FindInfo(symbol);
+				ItemInfo ii = FindInfo(string.IsNullOrEmpty(symbol) ? m_RootChain : symbol);
 				if (ii == null && symbol == "#")
 					ii = new ItemInfo("#", "אחזקות החשבון", ItemType.None, true);
 				return ii == null ? null : CopyInfo(ii, context ?? ctx);
@@ -785,12 +785,14 @@ namespace Lanralin.CoreServer
 
 		/// <summary>
 		/// Moves market values while the program runs: every period a few prices take a small
-		/// random step and their volumes grow. Tests move values with SetValue instead.
+		/// random step and their volumes grow. Tests move values with SetValue instead. The changes
+		/// reach the program on the thread that started the ticker, as a SetValue made there does.
 		/// </summary>
 		public void StartTicker(int periodMs)
 		{
 			StopTicker();
-			m_Ticker = new Timer(Tick, null, periodMs, periodMs);
+			SynchronizationContext ui = SynchronizationContext.Current;
+			m_Ticker = new Timer(s => { if (ui == null) Tick(s); else ui.Post(Tick, s); }, null, periodMs, periodMs);
 		}
 
 		public void StopTicker()

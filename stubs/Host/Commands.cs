@@ -408,14 +408,20 @@ namespace Solvelin.Ace
 			"<Menu Type='ItemChooser' Component='Chain'><Item Text='פתח' Items='GetMultiItemControlsType'/><Item Text='סגור ענף' Command='collapseItem'/></Menu>" +
 			"<Menu Type='ItemChooser' Component='Empty'><Item Text='נקה חיפוש' Command='Clear'/></Menu>" +
 			"<Menu Type='FieldChooser'><Item Text='נקה חיפוש' Command='Clear'/><Item Text='העתק סמל' Command='CopyStringToClipboard'/>" +
-			"<Item Text='מאפייני שדה' Command='UserFieldProperties'/><Item Text='איחסון XML חדש' Command='CreateXmlStorage'/>" +
-			"<Item Text='איחסון Excel חדש' Command='CreateXlsStorage'/><Item Text='נוסחה חדשה' Command='CreateUDFields'/></Menu>" +
-			"<Menu Type='ClusterControl'><Item Text='מחק שורות' Command='DeleteItemsByIndex'/><Item Text='נקה אוכלוסיה' Command='DeleteCluster'/>" +
+			"<Item Text='מאפייני שדה' Command='UserFieldProperties' If='AnySelectedField'/><Item Text='איחסון XML חדש' Command='CreateXmlStorage'/>" +
+			"<Item Text='איחסון Excel חדש' Command='CreateXlsStorage'/><Item Text='נוסחה חדשה' Command='CreateUDFields'/>" +
+			"<Item Text='ערוך שדה' Command='EditStorageField' If='AnySelectedStorageField'/><Item Text='הוסף שדה לאיחסון' Command='AddFieldToStorage' If='AnySelectedStorageField'/>" +
+			"<Item Text='הסר שדה מהאיחסון' Command='RemoveStorageField' If='AnySelectedEditableField'/><Item Text='מחק איחסון' Command='DeleteStorage' If='AnySelectedStorageField'/></Menu>" +
+			"<Menu Type='ClusterControl'><Item Text='שנה אופרטור' Items='GetOperators' If='IsSelContainsFilter,=,False'/>" +
+			"<Item Text='מחק שורות' Command='DeleteItemsByIndex'/><Item Text='נקה אוכלוסיה' Command='DeleteCluster'/>" +
 			"<Item Text='חתך' Command='ShowFilter'/><Item Text='טען' Command='LoadCluster'/><Item Text='שמור' Command='SaveCluster'/><Item Text='שמור בשם' Command='SaveAsCluster'/></Menu>" +
 			"<Menu Type='ParamChooser'><Item Text='פרמטר חדש' Command='DefineParam'/><Item Text='ערוך' Command='EditParam'/><Item Text='מחק' Command='DeleteParam'/></Menu>" +
-			"<Menu Type='MessagesSourceChooser'><Item Text='קבוצה חדשה' Command='AddGroup'/><Item Text='שנה שם' Command='RenameItem'/><Item Text='מחק' Command='DeleteItem'/></Menu>" +
+			"<Menu Type='MessagesSourceChooser'><Item Text='קבוצה חדשה' Command='AddGroup'/><Item Text='שנה שם' Command='RenameItem'/><Item Text='מחק' Command='DeleteItem'/>" +
+			"<Item Text='שחזר מקורות ברירת מחדל' Command='ServerFeeds' If='ManagerActive,=,True'/></Menu>" +
+			"<Menu Type='AceMessagesControl'><Item Text='פתח הודעה' Command='OpenMessage' If='HasSelected,=,True'/><Item Text='סמן כנקראה' Command='MarkRead' If='HasSelected,=,True'/>" +
+			"<Item Text='סמן כלא נקראה' Command='MarkUnread' If='HasSelected,=,True'/><Item Text='הרחב הכל' Command='ExpandAll' If='IsAllExpanded,=,False'/><Item Text='כווץ הכל' Command='CollapseAll' If='IsAllCollapsed,=,False'/></Menu>" +
 			"<Menu Type='AceRTControlBase'><Item Text='פרטי נייר' Command='ExpandItem'/><Item Text='הודעות לנייר' Command='ShowItemRssMessages'/>" +
-			"<Item Text='ניירות קשורים' Items='GetRelatedItems'/><Item Text='טבלת ניירות קשורים' Command='ShowRelatedItemsRTGrid'/>" +
+			"<Item Text='ניירות קשורים' Items='GetRelatedItems'/>" +
 			"<Item Text='התראות לנייר' Items='GetItemAlerts'/><Item Text='התראה חדשה' Items='GetAlertTemplates'/>" +
 			"<Item Text='העתק סמל' Command='CopyItemToClipboard'/><Item Text='העתק מזהה אוכלוסיה' Command='CopyClusterId'/></Menu>" +
 			"<Menu Type='AceControlBase'><Item Text='מאפיינים' Command='Properties'/><Item Text='סגנון' Command='Style'/><Item Text='צבעים' Command='StyleCR'/>" +

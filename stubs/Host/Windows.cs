@@ -307,6 +307,9 @@ namespace Solvelin.Ace
 		{
 			if ((m_Events & kind) == 0 || m_Target.IsDisposed)
 				return;
+			// A right click on a child with its own context menu opens that menu only.
+			if (kind == Events.Click && e.Button == MouseButtons.Right && m_Source.ContextMenuStrip != null)
+				return;
 			Point p = e.Location;
 			for (Control c = m_Source; c != null && c != m_Target; c = c.Parent)
 				p.Offset(c.Location);
@@ -398,8 +401,12 @@ namespace Solvelin.Ace
 		{
 			if (c == null || c.Width <= 0 || c.Height <= 0)
 				return null;
+			// What the screen shows: under Mono DrawToBitmap paints the background without the children.
+			c.Refresh();
+			Application.DoEvents();
 			Bitmap bmp = new Bitmap(c.Width, c.Height);
-			c.DrawToBitmap(bmp, new Rectangle(0, 0, c.Width, c.Height));
+			using (Graphics g = Graphics.FromImage(bmp))
+				g.CopyFromScreen(c.PointToScreen(Point.Empty), Point.Empty, c.Size);
 			return bmp;
 		}
 
