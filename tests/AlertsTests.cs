@@ -240,6 +240,12 @@ namespace Workstation.Tests
 			Assert.True(AlertUi.Until(() => gridEx.GetRows() != null && row() >= 0));
 			gridEx.MoveToRowIndex(row());
 
+			// A right click in the grid opens the grid's own menu, not the control's as well.
+			AlertUi.Call(gridEx, "OnMouseClick", new MouseEventArgs(MouseButtons.Right, 1, 5, 30, 0));
+			AlertUi.Pump(300);
+			ContextMenuStrip generic = AlertUi.Field<ContextMenuStrip>(LanralinMenuManager.Instance, "m_Opened");
+			Assert.True(generic == null || !generic.Visible);
+
 			AlertUi.Field<ToolStripMenuItem>(grid, "tsMenuItemDelayChecked").DropDownItems[0].PerformClick();
 			Assert.True(AlertActionPerformer.Instance.GetTimeToDisplay(alert.Id) > TimeSpan.Zero);
 			Assert.True(AlertUi.Until(() => row() >= 0 && (string)gridEx.GetRows()[row()].Cells["TimeToNextDisplay"].Value != "מיידי"));

@@ -17,17 +17,6 @@ namespace Workstation.Tests
 	/// </summary>
 	public class ClusterTests
 	{
-		static object Call(object o, string name, params object[] args)
-		{
-			for (Type t = o.GetType(); t != null; t = t.BaseType)
-			{
-				var m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-				if (m != null)
-					return m.Invoke(o, args);
-			}
-			throw new MissingMethodException(name);
-		}
-
 		static void Drop(AceRTControlBase target, IDataObject data)
 		{
 			target.DropTheDrag(target, new DragEventArgs(data, 0, 0, 0, DragDropEffects.All, DragDropEffects.Copy));
@@ -56,12 +45,14 @@ namespace Workstation.Tests
 			Assert.Equal("from 629014+273011+banks", messages.Cluster.Query.Replace("select issuer_num ", ""));
 			Assert.Equal(new[] { "629014", "273011", "banks" }, rows.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[1].Value));
 
-			// Delete removes a row with its operator; an operator is changed from the menu.
+			// Delete removes a row with its operator; an operator is changed from the control's menu.
 			SelectRow(rows, 1);
 			typeof(Control).GetMethod("OnKeyUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(rows, new object[] { new KeyEventArgs(Keys.Delete) });
 			SelectRow(rows, 1);
-			Call(editor, "OnBeforeShowMenu", Point.Empty);
-			editor.MenuClick("", "ReplaceItem", "1");
+			editor.ShowMenu("", Point.Empty);
+			var menu = ChooserTests.Get<ContextMenuStrip>(LanralinMenuManager.Instance, "m_Opened");
+			menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "שנה אופרטור").DropDownItems[1].PerformClick();
+			menu.Close();
 			Application.DoEvents();
 			Assert.EndsWith("from 629014-banks", messages.Cluster.Query);
 			Assert.Equal("פחות", rows.Rows[1].Cells[0].Value);

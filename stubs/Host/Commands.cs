@@ -408,10 +408,10 @@ namespace Solvelin.Ace
 			"<Menu Type='ItemChooser' Component='Chain'><Item Text='פתח' Items='GetMultiItemControlsType'/><Item Text='סגור ענף' Command='collapseItem'/></Menu>" +
 			"<Menu Type='ItemChooser' Component='Empty'><Item Text='נקה חיפוש' Command='Clear'/></Menu>" +
 			"<Menu Type='FieldChooser'><Item Text='נקה חיפוש' Command='Clear'/><Item Text='העתק סמל' Command='CopyStringToClipboard'/>" +
-			"<Item Text='מאפייני שדה' Command='UserFieldProperties' If='AnySelectedField'/><Item Text='איחסון XML חדש' Command='CreateXmlStorage'/>" +
+			"<Item Text='מאפייני שדה' Command='UserFieldProperties' If='AnySelectedField,=,True'/><Item Text='איחסון XML חדש' Command='CreateXmlStorage'/>" +
 			"<Item Text='איחסון Excel חדש' Command='CreateXlsStorage'/><Item Text='נוסחה חדשה' Command='CreateUDFields'/>" +
-			"<Item Text='ערוך שדה' Command='EditStorageField' If='AnySelectedStorageField'/><Item Text='הוסף שדה לאיחסון' Command='AddFieldToStorage' If='AnySelectedStorageField'/>" +
-			"<Item Text='הסר שדה מהאיחסון' Command='RemoveStorageField' If='AnySelectedEditableField'/><Item Text='מחק איחסון' Command='DeleteStorage' If='AnySelectedStorageField'/></Menu>" +
+			"<Item Text='ערוך שדה' Command='EditStorageField' If='AnySelectedStorageField,=,True'/><Item Text='הוסף שדה לאיחסון' Command='AddFieldToStorage' If='AnySelectedStorageField,=,True'/>" +
+			"<Item Text='הסר שדה מהאיחסון' Command='RemoveStorageField' If='AnySelectedEditableField,=,True'/><Item Text='מחק איחסון' Command='DeleteStorage' If='AnySelectedStorageField,=,True'/></Menu>" +
 			"<Menu Type='ClusterControl'><Item Text='שנה אופרטור' Items='GetOperators' If='IsSelContainsFilter,=,False'/>" +
 			"<Item Text='מחק שורות' Command='DeleteItemsByIndex'/><Item Text='נקה אוכלוסיה' Command='DeleteCluster'/>" +
 			"<Item Text='חתך' Command='ShowFilter'/><Item Text='טען' Command='LoadCluster'/><Item Text='שמור' Command='SaveCluster'/><Item Text='שמור בשם' Command='SaveAsCluster'/></Menu>" +
