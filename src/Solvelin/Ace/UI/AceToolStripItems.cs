@@ -219,6 +219,7 @@ namespace Solvelin.Ace.UI
             ToolTipText = m_Binding.Caption;
             m_Timer.Interval = ApplyDelay;
             m_Timer.Tick += HandleTimerTick;
+            TextBox.MinimumSize = new Size(100, 0); // Mono gives a tool bar's text box no width of its own
             RefreshValue();
             GC.SuppressFinalize(this); // Dispose(false) on the finalizer thread would dispose the UI thread's text box
         }
