@@ -93,6 +93,21 @@ namespace Workstation.Tests
 			return all(tree.Nodes).FirstOrDefault(n => n.Text == text);
 		}
 
+		/// <summary>
+		/// A group added under parent from the chooser's menu and named as a user types the name.
+		/// </summary>
+		static TreeNode AddGroup(MessagesSourceChooser chooser, TreeNode parent, string name)
+		{
+			TreeView tree = parent.TreeView;
+			tree.SelectedNode = parent;
+			chooser.MenuClick("", "AddGroup", null);
+			TreeNode group = tree.SelectedNode;
+			group.EndEdit(true);
+			AlertUi.Call(AlertUi.Field<MessagesSourcesTree>(chooser, "m_SourcesTree"), "HandleFeedsTreeAfterLabelEdit", tree, new NodeLabelEditEventArgs(group, name));
+			group.Text = name;
+			return group;
+		}
+
 		[Fact]
 		public void ChooserAddsRenamesGroupsAndDeletesSourcesAndRestoresTheDefaults()
 		{
@@ -107,12 +122,7 @@ namespace Workstation.Tests
 				TreeNode rss = tree.Nodes[0].Nodes[0];
 				int defaults = manager.GetAvailableSources().Count;
 
-				tree.SelectedNode = rss;
-				chooser.MenuClick("", "AddGroup", null);
-				TreeNode group = tree.SelectedNode;
-				group.EndEdit(true);
-				AlertUi.Call(sources, "HandleFeedsTreeAfterLabelEdit", tree, new NodeLabelEditEventArgs(group, "כלכלה"));
-				group.Text = "כלכלה";
+				TreeNode group = AddGroup(chooser, rss, "כלכלה");
 				for (int i = 0; i < 2; i++)
 				{
 					tree.SelectedNode = group;
@@ -163,19 +173,9 @@ namespace Workstation.Tests
 			MessagesSourceChooser again = null;
 			try
 			{
-				MessagesSourcesTree sources = AlertUi.Field<MessagesSourcesTree>(chooser, "m_SourcesTree");
-				TreeView tree = AlertUi.Field<TreeView>(sources, "m_Tree");
-				Action<TreeNode, string> addGroup = (parent, name) =>
-				{
-					tree.SelectedNode = parent;
-					chooser.MenuClick("", "AddGroup", null);
-					TreeNode group = tree.SelectedNode;
-					group.EndEdit(true);
-					AlertUi.Call(sources, "HandleFeedsTreeAfterLabelEdit", tree, new NodeLabelEditEventArgs(group, name));
-					group.Text = name;
-				};
-				addGroup(Node(tree, "חדשות"), "פנימית");
-				addGroup(tree.Nodes[0].Nodes[0], "חיצונית");
+				TreeView tree = AlertUi.Field<TreeView>(AlertUi.Field<MessagesSourcesTree>(chooser, "m_SourcesTree"), "m_Tree");
+				AddGroup(chooser, Node(tree, "חדשות"), "פנימית");
+				AddGroup(chooser, tree.Nodes[0].Nodes[0], "חיצונית");
 
 				// A restart reads the tree back from the service.
 				AlertUi.Call(manager, "LoadSourcesTree", false);
