@@ -475,6 +475,7 @@ namespace Solvelin.Ace.UI
 			// 
 			this.m_NumDecimals.Location = new System.Drawing.Point(21, 6);
 			this.m_NumDecimals.Name = "m_NumDecimals";
+			this.m_NumDecimals.RightToLeft = System.Windows.Forms.RightToLeft.No;
 			this.m_NumDecimals.Size = new System.Drawing.Size(74, 21);
 			this.m_NumDecimals.TabIndex = 1;
 			this.m_NumDecimals.Value = new decimal(new int[] {

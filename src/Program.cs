@@ -103,6 +103,7 @@ namespace Solvelin.Ace.UI
 			bar.Text = "Workstation";
 			bar.Width = 600;
 			bar.Height = 120;
+			bar.StartPosition = FormStartPosition.CenterScreen;
 		}
 
 		/// <summary>

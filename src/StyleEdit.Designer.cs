@@ -163,6 +163,7 @@ namespace Solvelin.Ace.UI
       this.FontSize.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
       this.FontSize.Location = new System.Drawing.Point(7, 213);
       this.FontSize.Name = "FontSize";
+      this.FontSize.RightToLeft = System.Windows.Forms.RightToLeft.No;
       this.FontSize.Size = new System.Drawing.Size(36, 20);
       this.FontSize.TabIndex = 8;
       this.FontSize.Visible = false;
