@@ -1066,8 +1066,9 @@ namespace Solvelin.Ace.UI
 					}
 				}
 
-				// Capture and printing run on a worker task while the UI thread returns, so the
-				// repainted black and white colors can take effect first.
+				// The wait runs on a worker task while the UI thread returns, so the repainted
+				// black and white colors can take effect first. Capture and printing then run
+				// back on the UI thread.
 				Task.Factory.StartNew(() => DoPrint(savedStyle));
 			}
 		}
@@ -1079,18 +1080,22 @@ namespace Solvelin.Ace.UI
 			if (PrivateColorRef != savedStyle)
 			{
 				// html needs more time
-				if (this is HtmlCtrlBase)
+				if (this is HtmlCtrlBase && InvokeRequired)
 				{
 					System.Threading.Thread.Sleep(500);
 				}
+			}
+			if (InvokeRequired)
+			{
+				BeginInvoke(new Action(() => DoPrint(savedStyle)));
+				return;
 			}
 
 			// print directly to default printer
 			Image img = AcePrint.CaptureControl(this);
 
 			MziArticle article = MziArticle.GetArticle(this);
-			// This assumes the control sits in an article. With no article, this line throws on
-			// the worker task.
+			// This assumes the control sits in an article. With no article, this line throws.
 			string caption = article.ArticleTitle.Caption;
 			caption = UnRTF(caption);
 			int captionHeight = article.CaptionHeight;
