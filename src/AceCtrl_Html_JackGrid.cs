@@ -352,6 +352,7 @@ namespace Solvelin.Ace.UI
             // value.
             if (null == infSet) //means either old or error
                 this.m_oldParamsTree = true;
+            m_ParamsList.Clear();
             if (m_oldParamsTree)
             {
                 // In the old layout the single set is stored under the empty key, which is what
@@ -384,11 +385,13 @@ namespace Solvelin.Ace.UI
 
         public Dictionary<string, string> GetInfsetParamsValues(string infset, List<string> list)
         {
-            // An empty set id reads from the old "inflation" root; otherwise the set id itself is
+            // An empty set id reads from the old "inflation" root; otherwise "inflation/<set id>" is
             // the path prefix.
             string path = infset;
             if (string.IsNullOrEmpty(path))
                 path = "inflation";
+            else
+                path = "inflation/" + path;
 
             Dictionary<string, string> paramValues = new Dictionary<string, string>();
             char delim = '|';
@@ -407,7 +410,7 @@ namespace Solvelin.Ace.UI
             }
 
             // All names are fetched in one call, for example
-            // "bursa/cpiseason|bursa/nextmonthinf|...". Replies are matched by position, and a
+            // "inflation/bursa/cpiseason|inflation/bursa/nextmonthinf|...". Replies are matched by position, and a
             // short or null reply leaves the missing values as "".
             object o = CoreClient.GetParamValue("", names);
             string values = "";
@@ -645,10 +648,9 @@ namespace Solvelin.Ace.UI
                         infsetName = par;
                         continue;
                     }
-                    // Separators depend on position 0. If the item at index 0 is infsetname, the
-                    // first real name still gets a leading '|', and selkind is never taken from
-                    // any item.
-                    if (i != 0)
+                    // Separators and selkind depend on the first item that is not infsetname.
+                    bool first = (names == "");
+                    if (!first)
                     {
                         names += delim;
                         values += delim;
@@ -657,7 +659,7 @@ namespace Solvelin.Ace.UI
                     names += name;
                     values += par.value;
 
-                    if (i == 0)
+                    if (first)
                         selkind = par.selkind;
                 }
                 // One '|'-joined set call covers every parameter except infsetname, all using the
@@ -668,23 +670,25 @@ namespace Solvelin.Ace.UI
                     newValuesOld = o.ToString();
                 if (null != infsetName)
                 {
-                    o = CoreClient.SetParamValue(infsetName.name, infsetName.selkind, infsetName.value);
+                    o = CoreClient.SetParamValue(GetFullParamNameForSet(infsetName), infsetName.selkind, infsetName.value);
                     if (null != o)
                         newValuesOld += (!string.IsNullOrEmpty(newValuesOld) ? "|" : "") + o.ToString();
                 }
                 InitParamsList();//so the new params will be loaded loaded
 
                 List<jsParam> jpars = new List<jsParam>();
-                // Reply values are given back by request index. When infsetname is not last in the
-                // request, the values after it are out of line with their names.
+                // Reply values hold the other parameters in request order, then infsetname last.
                 string[] vals = newValuesOld.Split(new char[] { delim });
+                int otherCount = pars.data.Length - (null != infsetName ? 1 : 0);
+                int k = 0;
                 for (int i = 0; i < pars.data.Length; i++)
                 {
                     jsParam jpar = new jsParam();
                     jpar.name = pars.data[i].name;
                     jpar.value = "";
-                    if (i< vals.Length)
-                        jpar.value = vals[i];
+                    int idx = (pars.data[i] == infsetName) ? otherCount : k++;
+                    if (idx < vals.Length)
+                        jpar.value = vals[idx];
                     jpar.selkind = pars.data[i].selkind;
                     jpar.infset = pars.data[i].infset;
                     jpars.Add(jpar);
