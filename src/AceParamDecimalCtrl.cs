@@ -74,8 +74,8 @@ namespace Solvelin.Ace.UI
         }
 
         /// <summary>
-        /// Empty text gives NaN. Text that neither the Formatter nor double.TryParse accepts gives
-        /// 0.0, not NaN.
+        /// Empty text gives NaN. Text that neither the Formatter nor double.TryParse accepts also
+        /// gives NaN.
         /// </summary>
         private double ParseValue(string sval)
         {
@@ -96,7 +96,7 @@ namespace Solvelin.Ace.UI
             {
                 return ret; 
             }
-            return 0.0;
+            return double.NaN;
         }
 
         private string FormatValue(double f)
