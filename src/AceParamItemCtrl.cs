@@ -82,7 +82,7 @@ namespace Solvelin.Ace.UI
 				}
 				else
 				{
-					return base.Value.ToString();
+					return (base.Value == null) ? string.Empty : base.Value.ToString();
 				}
 			}
 			set
