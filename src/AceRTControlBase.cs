@@ -1452,9 +1452,9 @@ namespace Solvelin.Ace.UI
                 case "==":
                     return p0 == p2;
                 case ">":
-                    return string.Compare(p0, p2) < 0;
-                case "<":
                     return string.Compare(p0, p2) > 0;
+                case "<":
+                    return string.Compare(p0, p2) < 0;
                 case "!=":
                 case "<>":
                     return !(string.Compare(p0, p2) == 0);                
@@ -3711,10 +3711,11 @@ namespace Solvelin.Ace.UI
             m_ItemAlerts = CoreClient.GetAlerts(item.Symbol, false);
             if (m_ItemAlerts == null || m_ItemAlerts.Length == 0)
                 return menuItems;
+            m_ItemAlerts = m_ItemAlerts.Where(a => !a.IsClusterAlert).ToArray();
 
             int idx = 0;
-            // Menu indexes count only the kind listed, but m_ItemAlerts keeps every alert. So a
-            // menu index can point at a different entry in the stored array.
+            // m_ItemAlerts keeps only the kind listed, so a menu index matches the stored array
+            // index.
             foreach (Alert al in m_ItemAlerts)
             {
                 if (!al.IsClusterAlert)
@@ -3787,6 +3788,7 @@ namespace Solvelin.Ace.UI
             m_ClusterAlerts = CoreClient.GetAlerts(m_AlertsClusterString, false);
             if (m_ClusterAlerts == null || m_ClusterAlerts.Length == 0)
                 return menuItems;
+            m_ClusterAlerts = m_ClusterAlerts.Where(a => a.IsClusterAlert).ToArray();
 
             int idx = 0;
             foreach (Alert al in m_ClusterAlerts)
