@@ -345,7 +345,7 @@ namespace Solvelin.Ace.UI {
 				field.SetAttributeNode(root.OwnerDocument.CreateAttribute("New"));
 				field.Attributes["New"].Value = "yes";
 				prt.PrependChild(field);
-				foreach (XmlElement subFld in genF.ChildNodes) {
+				foreach (XmlElement subFld in genF.ChildNodes.OfType<XmlElement>()) {
 					if (subFld.Attributes["Name"] == null || isFieldStance(fieldInfo, subFld.Attributes["Name"].Value)) {
 						field.AppendChild( subFld.Clone() );
 					}
@@ -395,9 +395,9 @@ namespace Solvelin.Ace.UI {
 			StyleEdit SE = new StyleEdit(cntrl, NeedPrivateStyle, fieldInfo == null ? null : ((CoreStringObject)fieldInfo).Symbol.ToLower(), colorRef);
 			DialogResult DR = SE.ShowDialog(MziGui.Application.AceBar);
 			if (DR == DialogResult.OK) {
-				foreach (XmlNode nw in cntrl.SelectNodes(@"//Field[@New='yes']")) 
+				foreach (XmlNode nw in cntrl.SelectNodes(@"//Field[@New='yes']").Cast<XmlNode>().ToList()) 
 					nw.ParentNode.RemoveChild(nw);
-				foreach (XmlNode nw in cntrl.SelectNodes(@"//Field[@New='no']")) 
+				foreach (XmlNode nw in cntrl.SelectNodes(@"//Field[@New='no']").Cast<XmlNode>().ToList()) 
 					nw.Attributes.RemoveNamedItem("New");
 
 				// Applying globally turns the private node into the type-wide node and drops the
@@ -406,7 +406,8 @@ namespace Solvelin.Ace.UI {
 				if (SE.ApplyGlobal) {
 					if (NeedPrivateStyle) {
 						XmlNode rm = root.SelectSingleNode("//Control[@Name='" + ctType + "']"); // for compatibility with old skins
-						rm.ParentNode.RemoveChild(rm);
+						if (rm != null)
+							rm.ParentNode.RemoveChild(rm);
 						cntrl.Attributes["Name"].Value = ctType;
 						ac.PrivateStyle = null;
 					}
@@ -422,6 +423,7 @@ namespace Solvelin.Ace.UI {
 				}
 			} else if (DR == DialogResult.Abort) { // reset color
 				if (NeedPrivateStyle) ac.PrivateStyle = null;
+				CurrentSkin.LoadXml(prevXml);
 			} else {
 				CurrentSkin.LoadXml(prevXml);
 			}
