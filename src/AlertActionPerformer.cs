@@ -44,6 +44,12 @@ namespace Solvelin.Ace.UI
         /// thread both reach.
         /// </summary>
         private object m_AlertsLockObj = new object();
+
+        /// <summary>
+        /// Guards m_Timer restarts against suspend and cleanup from the UI thread.
+        /// </summary>
+        private readonly object m_TimerLockObj = new object();
+        private bool m_Suspended;
         
         /// <summary>
         /// Singleton
@@ -69,20 +75,28 @@ namespace Solvelin.Ace.UI
                 m_Timer.Interval = timer;
             }
 
-            m_Timer.Start();
+            lock (m_TimerLockObj)
+            {
+                m_Suspended = false;
+                m_Timer.Start();
+            }
         }
 
         internal bool SuspendActoins
         {
             set 
             {
-                if (value)
+                lock (m_TimerLockObj)
                 {
-                    m_Timer.Stop();
-                }
-                else
-                {
-                    m_Timer.Start();
+                    m_Suspended = value;
+                    if (value)
+                    {
+                        m_Timer.Stop();
+                    }
+                    else
+                    {
+                        m_Timer.Start();
+                    }
                 }
             }
                 
@@ -93,7 +107,8 @@ namespace Solvelin.Ace.UI
             try
             {
                 // Stopped for the whole tick so a slow server call cannot overlap the next tick.
-                // The finally block restarts it on every path, including the early returns.
+                // The finally block restarts it on every path, including the early returns,
+                // unless actions are suspended or the timer has been cleaned up.
                 m_Timer.Stop();
 
                 AlertsOccurred alerts = CoreClient.Instance.GetAlertsOccurred(m_LastFetchTime);
@@ -167,9 +182,12 @@ namespace Solvelin.Ace.UI
             }
             finally
             {
-                if (m_Timer != null)
+                lock (m_TimerLockObj)
                 {
-                    m_Timer.Start();
+                    if (m_Timer != null && !m_Suspended)
+                    {
+                        m_Timer.Start();
+                    }
                 }
             }
         }
@@ -286,7 +304,7 @@ namespace Solvelin.Ace.UI
                     m_AlertsNextDisplay.Clear();
 
 
-                foreach (var a in alerts)
+                foreach (var a in alerts ?? new AlertBase[0])
                 {
                     m_AlertsNextDisplay[a.Id] = new Tuple<AlertBase, DateTime>(a, toPause);
                 }
@@ -549,10 +567,13 @@ namespace Solvelin.Ace.UI
 
         public void Cleanup()
         {
-            if (m_Timer != null)
+            lock (m_TimerLockObj)
             {
-                m_Timer.Dispose();
-                m_Timer = null;
+                if (m_Timer != null)
+                {
+                    m_Timer.Dispose();
+                    m_Timer = null;
+                }
             }
         }
     }
