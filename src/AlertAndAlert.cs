@@ -103,6 +103,7 @@ namespace Solvelin.Ace.UI
             this.button1.Name = "button1";
             this.button1.Size = new System.Drawing.Size(75, 23);
             this.button1.TabIndex = 2;
+            this.button1.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.button1.Text = "בצע שינוי";
             this.button1.UseVisualStyleBackColor = true;
             // 
@@ -112,6 +113,7 @@ namespace Solvelin.Ace.UI
             this.button2.Name = "button2";
             this.button2.Size = new System.Drawing.Size(88, 23);
             this.button2.TabIndex = 3;
+            this.button2.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.button2.Text = "צא ללא שינוי";
             this.button2.UseVisualStyleBackColor = true;
             // 
