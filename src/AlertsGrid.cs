@@ -267,18 +267,22 @@ namespace Solvelin.Ace.UI
             row = m_GridEX.CurrentRow;
             bool hasCurr = row != null && row.RowIndex >= 0;
             // The current row's display-gap cell is compared with a fixed caption. Only then is
-            // the per-alert pause shown and the resume item hidden. Otherwise the items keep their
-            // earlier visibility.
+            // the per-alert pause shown and the resume item hidden. Otherwise the pause item is
+            // hidden and the resume item is shown.
             if (hasCurr && Convert.ToString(row.Cells["TimeToNextDisplay"].Value) == "מיידי")
             {
                 tsMenuItemDelayChecked.Visible = true;
                 tsMenuItemDelayRemove.Visible = false;
             }
+            else
+            {
+                tsMenuItemDelayChecked.Visible = false;
+                tsMenuItemDelayRemove.Visible = true;
+            }
 
-            // With rows present but no current row, the pause-all submenu is disabled. It is never
-            // re-enabled here.
-            if (!hasCurr)
-                tsMenuItemDelayAll.Enabled = false;
+            // With rows present but no current row, the pause-all submenu is disabled. It is
+            // enabled again once there is a current row.
+            tsMenuItemDelayAll.Enabled = hasCurr;
         }
 
         private void m_GridEX_LoadingRow(object sender, Janus.Windows.GridEX.RowLoadEventArgs e)
