@@ -824,9 +824,11 @@ namespace Solvelin.Ace.UI
             Rectangle rect = e.Bounds;
             rect.Height--;
             rect.Y++;
-            e.Graphics.FillRectangle(new SolidBrush(e.BackColor), e.Bounds);
+            using (Brush bg = new SolidBrush(e.BackColor))
+                e.Graphics.FillRectangle(bg, e.Bounds);
             rect = GetGuiLineDrawRectangle(e, 0);
-            e.Graphics.DrawString(colorDescriptionText, e.Font, new SolidBrush(e.ForeColor), new Rectangle(rect.X, rect.Y, rect.Width - 10, rect.Height), strformat);
+            using (Brush fg = new SolidBrush(e.ForeColor))
+                e.Graphics.DrawString(colorDescriptionText, e.Font, fg, new Rectangle(rect.X, rect.Y, rect.Width - 10, rect.Height), strformat);
             //
             DrawStyle ds = AceSkinManager.Instance.CurrentSkin.GetDrawStyle(this);
             ColorRef crBack = guiitem.GetBackColorRef();
@@ -840,6 +842,7 @@ namespace Solvelin.Ace.UI
             if (crFore == null && crBack == null)
                 return;
             Color gray = Color.Gray;
+            Pen grayPen = new Pen(gray);
             // ColorFore
             rect = GetGuiLineDrawRectangle(e, 1);
             // The swatch bounds are stored while painting, in list-box client coordinates.
@@ -847,23 +850,28 @@ namespace Solvelin.Ace.UI
             guiitem.ForeColorBounds = new Rectangle(rect.X, rect.Y, rect.Width, rect.Height);
             Brush b = new SolidBrush(crFore.RealColor);
             e.Graphics.FillRectangle(b, rect);
-            e.Graphics.DrawLine(new Pen(gray), rect.X + rect.Width, rect.Y, rect.X + rect.Width, rect.Y + rect.Height - 1); // правая граница
+            b.Dispose();
+            e.Graphics.DrawLine(grayPen, rect.X + rect.Width, rect.Y, rect.X + rect.Width, rect.Y + rect.Height - 1); // правая граница
             // ColorBack
             rect = GetGuiLineDrawRectangle(e, 2);
             guiitem.BackColorBounds = new Rectangle(rect.X, rect.Y, rect.Width, rect.Height);
             b = new SolidBrush(crBack.RealColor);
             e.Graphics.FillRectangle(b, rect);
-            e.Graphics.DrawLine(new Pen(gray), rect.X + rect.Width, rect.Y, rect.X + rect.Width, rect.Y + rect.Height - 1); // правая граница
+            b.Dispose();
+            e.Graphics.DrawLine(grayPen, rect.X + rect.Width, rect.Y, rect.X + rect.Width, rect.Y + rect.Height - 1); // правая граница
             // Example
             rect = GetGuiLineDrawRectangle(e, 3);
             b = new SolidBrush(crBack.RealColor);
             e.Graphics.FillRectangle(b, rect);
-            e.Graphics.DrawString(guiitem.GuiLine.Example, e.Font, new SolidBrush(crFore.RealColor), rect, strformat);
-            e.Graphics.DrawLine(new Pen(gray), rect.X + rect.Width, rect.Y, rect.X + rect.Width, rect.Y + rect.Height - 1); // правая граница
+            b.Dispose();
+            using (Brush exampleBrush = new SolidBrush(crFore.RealColor))
+                e.Graphics.DrawString(guiitem.GuiLine.Example, e.Font, exampleBrush, rect, strformat);
+            e.Graphics.DrawLine(grayPen, rect.X + rect.Width, rect.Y, rect.X + rect.Width, rect.Y + rect.Height - 1); // правая граница
             // нижняя граница
             rect = e.Bounds;
             rect = new Rectangle(rect.X, e.Bounds.Y, e.Bounds.Width / 2, e.Bounds.Height);
-            e.Graphics.DrawLine(new Pen(gray), e.Bounds.X, e.Bounds.Y + e.Bounds.Height - 1, e.Bounds.X + e.Bounds.Width, e.Bounds.Y + e.Bounds.Height - 1);
+            e.Graphics.DrawLine(grayPen, e.Bounds.X, e.Bounds.Y + e.Bounds.Height - 1, e.Bounds.X + e.Bounds.Width, e.Bounds.Y + e.Bounds.Height - 1);
+            grayPen.Dispose();
         }
         //
         private void DrawHeaderItem(HeaderGuiItem hgi, DrawItemEventArgs e)
@@ -881,15 +889,18 @@ namespace Solvelin.Ace.UI
             else
             {
                 ds = AceSkinManager.Instance.CurrentSkin.GetDrawStyle(tyStyleEdit.Name, null, null, null, "Header");
-                this.Font = ds.Font;
+                ft = ds.Font;
             }
             //
             StringFormat strformat = new StringFormat(StringFormatFlags.DirectionRightToLeft);
             Rectangle rect = e.Bounds;
             rect.Height--;
             rect = GetGuiLineDrawRectangle(e, 0);
-            e.Graphics.FillRectangle(new SolidBrush(ds.BackColor), e.Bounds);
-            e.Graphics.DrawString(hgi.Column1, ft, new SolidBrush(ds.ForeColor), new Rectangle(rect.X, rect.Y, rect.Width - 10, rect.Height),
+            using (Brush bg = new SolidBrush(ds.BackColor))
+                e.Graphics.FillRectangle(bg, e.Bounds);
+            Brush fore = new SolidBrush(ds.ForeColor);
+            Pen framePen = new Pen(ds.ForeColor);
+            e.Graphics.DrawString(hgi.Column1, ft, fore, new Rectangle(rect.X, rect.Y, rect.Width - 10, rect.Height),
                 strformat);
             //
             StringFormat strformatC = new StringFormat();
@@ -897,26 +908,29 @@ namespace Solvelin.Ace.UI
             if (hgi.Column2 != null)
             {
                 rect = GetGuiLineDrawRectangle(e, 1);
-                e.Graphics.DrawString(hgi.Column2, ft, new SolidBrush(ds.ForeColor), rect, strformatC);
+                e.Graphics.DrawString(hgi.Column2, ft, fore, rect, strformatC);
                 if (!first)
-                    e.Graphics.DrawRectangle(new Pen(ds.ForeColor), rect);
+                    e.Graphics.DrawRectangle(framePen, rect);
             }
             if (hgi.Column3 != null)
             {
                 rect = GetGuiLineDrawRectangle(e, 2);
-                e.Graphics.DrawString(hgi.Column3, ft, new SolidBrush(ds.ForeColor), rect, strformatC);
+                e.Graphics.DrawString(hgi.Column3, ft, fore, rect, strformatC);
                 if (!first)
-                    e.Graphics.DrawRectangle(new Pen(ds.ForeColor), rect);
+                    e.Graphics.DrawRectangle(framePen, rect);
             }
             if (hgi.Column4 != null)
             {
                 rect = GetGuiLineDrawRectangle(e, 3);
-                e.Graphics.DrawString(hgi.Column4, ft, new SolidBrush(ds.ForeColor), rect, strformatC);
+                e.Graphics.DrawString(hgi.Column4, ft, fore, rect, strformatC);
                 if (!first)
-                    e.Graphics.DrawRectangle(new Pen(ds.ForeColor), rect);
+                    e.Graphics.DrawRectangle(framePen, rect);
             }
             // нижняя граница
-            e.Graphics.DrawLine(new Pen(Color.Gray), e.Bounds.X, e.Bounds.Y + e.Bounds.Height - 1, e.Bounds.X + e.Bounds.Width, e.Bounds.Y + e.Bounds.Height - 1);
+            using (Pen grayPen = new Pen(Color.Gray))
+                e.Graphics.DrawLine(grayPen, e.Bounds.X, e.Bounds.Y + e.Bounds.Height - 1, e.Bounds.X + e.Bounds.Width, e.Bounds.Y + e.Bounds.Height - 1);
+            fore.Dispose();
+            framePen.Dispose();
         }
         //
         private void m_ColorRefs_DrawItem(object sender, DrawItemEventArgs e)
