@@ -154,7 +154,7 @@ namespace Solvelin.Ace.UI
 			string fileName = null;
 
 			// Unmapped or untyped items fall back to the stock template.
-			if (item.ViewType == null
+			if (item == null || item.ViewType == null
 				|| !m_DetailsFiles.TryGetValue(item.ViewType, out fileName))
 			{
 				fileName = "Stock.template";
