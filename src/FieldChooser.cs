@@ -598,6 +598,8 @@ namespace Solvelin.Ace.UI
       // rebuild, so a request made during the rebuild is picked up by the next GUI timer tick.
       if (m_InRefreshTree)
         return;
+      if (m_RootNode == null)
+        return;
 
       m_InRefreshTree = true;
       m_NeedRefresh = false;
