@@ -364,7 +364,10 @@ namespace Solvelin.Ace.UI
     /// </summary>
     protected override void OnHtmlReady()
     {
-      OnClusterUpdate(null);
+      lock(m_SyncObj) {
+        m_lastClusterId = null;
+        OnClusterUpdate(null);
+      }
 
       if (ActiveStatus)
       {
