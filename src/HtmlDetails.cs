@@ -139,19 +139,25 @@ namespace Solvelin.Ace.UI
             cid = m_lastClusterId;
             var item = GetActiveItem();
             AceBase.SetBusyIndicator(this, true);
-            var resultTable = new Dictionary<string, LanralinDayResponse>();
-            foreach (var queryId in m_DbQueryIds)
+            try
             {
-                // Checked before each query so that a cluster switch during a slow lookup abandons
-                // the whole batch instead of sending tables for the previous symbol; an abandoned
-                // batch leaves the busy indicator as set.
-                if (cid != m_lastClusterId) return null;
-                var adr = CoreClient.LanralinDayQ(item, HtmlClusterBase.GetDbQuery(queryId));
-                resultTable.Add(queryId, adr);
-            }
+                var resultTable = new Dictionary<string, LanralinDayResponse>();
+                foreach (var queryId in m_DbQueryIds)
+                {
+                    // Checked before each query so that a cluster switch during a slow lookup abandons
+                    // the whole batch instead of sending tables for the previous symbol; the busy
+                    // indicator is cleared either way.
+                    if (cid != m_lastClusterId) return null;
+                    var adr = CoreClient.LanralinDayQ(item, HtmlClusterBase.GetDbQuery(queryId));
+                    resultTable.Add(queryId, adr);
+                }
 
-            AceBase.SetBusyIndicator(this, false);
-            return resultTable;
+                return resultTable;
+            }
+            finally
+            {
+                AceBase.SetBusyIndicator(this, false);
+            }
         }
 
         protected virtual void OnButtonClick(string text)
