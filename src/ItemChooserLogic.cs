@@ -318,6 +318,7 @@ namespace Solvelin.Ace.UI
 
 			cluster.Append(fields.ToString());
 			cluster.Append(" from ");
+			var start = cluster.Length;
 
 			// The query has the form "select last_known,percentchange from A+B headers
 			// none,nototal".
@@ -328,10 +329,9 @@ namespace Solvelin.Ace.UI
 				string item = items[i].Symbol;
 				if (string.IsNullOrEmpty(item))
 					continue;
-				// The separator test uses the index, not whether something has been written yet. A
-				// skipped first entry can leave a leading "+", and skipped entries in the middle
-				// add nothing.
-				if (i > 0)
+				// The separator is written only once a symbol has been written, so skipped
+				// entries add nothing.
+				if (cluster.Length > start)
 					cluster.Append("+");
 				cluster.Append(item);
 			}
