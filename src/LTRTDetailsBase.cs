@@ -105,6 +105,11 @@ namespace Solvelin.Ace.UI
 		/// </summary>
 		UpdateMode m_UpdateMode = UpdateMode.Smart;
 
+		/// <summary>
+		/// Set once the first-time activation setup has run
+		/// </summary>
+		bool m_FirstActivationDone;
+
 		public AceRTControlBase AceParentControl
 		{
 			private get
@@ -140,6 +145,7 @@ namespace Solvelin.Ace.UI
 
 			if (firstTime)
 			{
+				m_FirstActivationDone = true;
 				// Handlers are attached only on first activation, which keeps them from being
 				// added twice. They are removed in Dispose.
 				m_LTPanel.LTControls.ItemAdded += HandleControlsChange;
@@ -164,7 +170,7 @@ namespace Solvelin.Ace.UI
 
         public void ActivateControl()
         {
-            OnControlActivate(this.ActiveStatus);
+            OnControlActivate(!m_FirstActivationDone);
         }
 
         public void HideControl()
