@@ -9,7 +9,7 @@ namespace Solvelin.Ace.UI
 		/// Before the text box handles a paste, clipboard text is read back and stored again as
 		/// plain text only. This drops any richer formats, so the paste comes in unformatted.
 		/// </summary>
-		private const int WM_PASTE = 0x2111;
+		private const int WM_PASTE = 0x0302;
 		public MyRichTextBox() : base() 
 		{ }
 
