@@ -333,9 +333,7 @@ namespace Solvelin.Ace.UI
 
                 foreach (XmlNode param in paramList)
                 {
-                    // The id is inserted unescaped, so an id containing an apostrophe breaks the
-                    // XPath expression.
-                    string xpath = string.Format("./{0}[@id='{1}']", param.Name, param.Attributes["id"].Value);
+                    string xpath = FormatIdXPath("./" + param.Name + "[@id='{0}']", param.Attributes["id"].Value);
                     XmlNode dparamnode = dest.SelectSingleNode(xpath);
 
                     switch (nodename)
@@ -533,9 +531,24 @@ namespace Solvelin.Ace.UI
         {
             // find opened path
             // find own path
-            string xpath = "/" + String.Format(m_ParamFormat, paramId.ToLower());
+            string xpath = "/" + FormatIdXPath(m_ParamFormat, paramId.ToLower());
             XmlNode node = ParametersTreeXml.SelectSingleNode(xpath);
             return (node != null);
+        }
+
+        /// <summary>
+        /// Fills the quoted id placeholder of an XPath format with a literal that may hold quotes.
+        /// </summary>
+        private static string FormatIdXPath(string format, string id)
+        {
+            string literal;
+            if (!id.Contains("'"))
+                literal = "'" + id + "'";
+            else if (!id.Contains("\""))
+                literal = "\"" + id + "\"";
+            else
+                literal = "concat('" + id.Replace("'", "',\"'\",'") + "')";
+            return string.Format(format.Replace("'{0}'", "{0}"), literal);
         }
 
         /// <summary>
@@ -600,7 +613,7 @@ namespace Solvelin.Ace.UI
         private XmlNode GetUserParamNode(string paramId)
         {
 
-            string xpath = string.Format(m_UserParamFormat, paramId);
+            string xpath = FormatIdXPath(m_UserParamFormat, paramId);
 
             XmlNode param = ParametersTreeXml.DocumentElement.SelectSingleNode(xpath);
             return param;
@@ -666,7 +679,7 @@ namespace Solvelin.Ace.UI
             using (TimedLock.Lock(this))
             {
                 // Append to "userparams" group 
-                if (userParamsNode.SelectSingleNode("/" + string.Format(m_ParamFormat, paramId.ToLower())) != null)
+                if (userParamsNode.SelectSingleNode("/" + FormatIdXPath(m_ParamFormat, paramId.ToLower())) != null)
                     return false; // id already in use
                 try
                 {
