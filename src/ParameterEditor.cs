@@ -97,6 +97,7 @@ namespace Solvelin.Ace.UI
             ParameterEditor editor = new ParameterEditor(helper);
             editor.SetPosition();
             editor.ShowDialog();
+            editor.Dispose();
         }
 
         public static void Edit(ParamTreeHelper helper, string paramId)
@@ -104,6 +105,7 @@ namespace Solvelin.Ace.UI
             ParameterEditor editor = new ParameterEditor(helper, paramId);
             editor.SetPosition();
             editor.ShowDialog();
+            editor.Dispose();
         }
         #endregion
 
