@@ -69,15 +69,15 @@ namespace Solvelin.Ace.UI
         NumberS1Z,
 
         /// <summary>
-        /// Date and time formats use .NET patterns; hh is the 12-hour clock.
+        /// Date and time formats use .NET patterns; HH is the 24-hour clock.
         /// </summary>
-        [EnumDisplayName("dd/MM/yy hh:mm:ss")]
+        [EnumDisplayName("dd/MM/yy HH:mm:ss")]
         DateTime,
         [EnumDisplayName("dd/MM/yy")]
         Date,
         [EnumDisplayName("dd/MM/yyyy")]
         Date1,
-        [EnumDisplayName("hh:mm:ss")]
+        [EnumDisplayName("HH:mm:ss")]
         Time
     }
 }
