@@ -17,6 +17,7 @@ namespace Solvelin.Ace.UI
         {
             InitializeComponent();
             MziGui.Application.CurrentSkinChanged += HandleCurrentSkinChanged;
+            Disposed += (s, e) => MziGui.Application.CurrentSkinChanged -= HandleCurrentSkinChanged;
             m_PropertyControl = new PropertyControl(control, propsTemplate);
             m_PropertyControl.ParentForm = this;
             m_PropertyControl.Dock = DockStyle.Fill;
