@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Text;
+using System.Globalization;
 using Lanralin;
 
 namespace Solvelin.Ace.UI
@@ -100,7 +101,7 @@ namespace Solvelin.Ace.UI
             for (int i = 0; i < sizes.Length; i++)
             {
                 float fsize;
-                if (float.TryParse(sizes[i].Trim(), out fsize))
+                if (float.TryParse(sizes[i].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out fsize))
                     Sizes.Add(fsize);
             }
         }
@@ -167,7 +168,7 @@ namespace Solvelin.Ace.UI
             if (ssize == null)
                 ssize = defaultFontsizes[0];
             string Pxpt = (addPt ? "pt" : "px");
-            if (fontname == (rx)(rx_i)@"p[tx]")
+            if (fontname == (rx)(rx_i)@", *[\d.]+ *p[tx]")
             {
                 return fontname = fontname + (rx)@", *[\d.]+ *(p[tx])" / (", " + ssize + @"$1");
             }
@@ -181,7 +182,7 @@ namespace Solvelin.Ace.UI
 
         public static string AddSizeToFontName(string fontname, float size)
         {
-            return AddSizeToFontName(fontname, size.ToString());
+            return AddSizeToFontName(fontname, size.ToString(CultureInfo.InvariantCulture));
         }
 
         /// <summary>
