@@ -351,84 +351,91 @@ namespace Solvelin.Ace.UI
                 // queues and leaves the processing to that loop.
                 return;
             }
-            while (SyncManager.SyncTodo.Count > 0)
+            try
             {
-                // 判断指定线程上下文环境cpu执行指令集是否存在正在进行"关联传递"
-                if (m_InSync)
-                    throw new AceException("illegal recursion in DoSync()");
-                m_InSync = true;
+                while (SyncManager.SyncTodo.Count > 0)
+                {
+                    // 判断指定线程上下文环境cpu执行指令集是否存在正在进行"关联传递"
+                    if (m_InSync)
+                        throw new AceException("illegal recursion in DoSync()");
+                    m_InSync = true;
 
-                // 取出队列中的第1个元素进行"关联传递"处理
-                string kind;
-                ILanralinSyncable syncable;
-                bool visited;
-                lock (SyncManager.m_LockObj)
-                {
-                    // Peek rather than Dequeue keeps the entry at the head while values are
-                    // pushed, so nested calls see a count above one and only queue.
-                    Tuple<string, ILanralinSyncable> tuple = SyncManager.SyncTodo.Peek();
-                    kind = tuple.Item1;
-                    syncable = tuple.Item2;
-                    visited = SyncManager.SyncVisited[kind].Contains(syncable);
-                }
-                if (!visited)
-                {
-                    // 获取指定源控件能关联到的所有控件对象
-                    HashSet<ILanralinSyncable> allSync = SyncManager.GetAllSync(kind, syncable);
-                    bool nothingLeft;
+                    // 取出队列中的第1个元素进行"关联传递"处理
+                    string kind;
+                    ILanralinSyncable syncable;
+                    bool visited;
                     lock (SyncManager.m_LockObj)
                     {
-                        // 从查找到的可关联控件集合中过滤已进行关联处理的控件对象
-                        allSync.ExceptWith(SyncManager.SyncVisited[kind]);
-                        // 本身不能关联到任何控件 or 可关联的控件已全部处理过，开启处理下一个控件的关联过程
-                        nothingLeft = allSync.Count == 0;
-                        // Targets are marked visited before any value is pushed, so DoSync calls
-                        // they trigger return at once.
+                        // Peek rather than Dequeue keeps the entry at the head while values are
+                        // pushed, so nested calls see a count above one and only queue.
+                        Tuple<string, ILanralinSyncable> tuple = SyncManager.SyncTodo.Peek();
+                        kind = tuple.Item1;
+                        syncable = tuple.Item2;
+                        visited = SyncManager.SyncVisited[kind].Contains(syncable);
+                    }
+                    if (!visited)
+                    {
+                        // 获取指定源控件能关联到的所有控件对象
+                        HashSet<ILanralinSyncable> allSync = SyncManager.GetAllSync(kind, syncable);
+                        bool nothingLeft;
+                        lock (SyncManager.m_LockObj)
+                        {
+                            // 从查找到的可关联控件集合中过滤已进行关联处理的控件对象
+                            allSync.ExceptWith(SyncManager.SyncVisited[kind]);
+                            // 本身不能关联到任何控件 or 可关联的控件已全部处理过，开启处理下一个控件的关联过程
+                            nothingLeft = allSync.Count == 0;
+                            // Targets are marked visited before any value is pushed, so DoSync calls
+                            // they trigger return at once.
+                            if (!nothingLeft)
+                            {
+                                // 将过滤剩下的需要进行关联处理的控件集合全部追加到已访问队列中
+                                SyncManager.SyncVisited[kind].UnionWith(allSync);
+                            }
+                        }
                         if (!nothingLeft)
                         {
-                            // 将过滤剩下的需要进行关联处理的控件集合全部追加到已访问队列中
-                            SyncManager.SyncVisited[kind].UnionWith(allSync);
-                        }
-                    }
-                    if (!nothingLeft)
-                    {
-                        // The value is read once for all targets. A null value pushes nothing, yet
-                        // the targets stay visited for this pass.
-                        object syncValue = syncable.GetSyncValue(kind);
-                        if (syncValue != null)
-                        {
-                            foreach (ILanralinSyncable ias in allSync)
+                            // The value is read once for all targets. A null value pushes nothing, yet
+                            // the targets stay visited for this pass.
+                            object syncValue = syncable.GetSyncValue(kind);
+                            if (syncValue != null)
                             {
-                                try
+                                foreach (ILanralinSyncable ias in allSync)
                                 {
-                                    // A failing target is logged, and the rest still receive the
-                                    // value.
-                                    ias.SetSyncValue(kind, syncValue);
-                                }
-                                catch (Exception ex)
-                                {
-                                    Logger.WriteException(ex, string.Format("failed to sync control {0} to kind {1} val {2}", ias.GetType().Name, kind, syncValue));
+                                    try
+                                    {
+                                        // A failing target is logged, and the rest still receive the
+                                        // value.
+                                        ias.SetSyncValue(kind, syncValue);
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        Logger.WriteException(ex, string.Format("failed to sync control {0} to kind {1} val {2}", ias.GetType().Name, kind, syncValue));
+                                    }
                                 }
                             }
                         }
                     }
-                }
 
-                lock (SyncManager.m_LockObj)
-                {
-                    SyncManager.SyncTodo.Dequeue();
-                }
-                // 关联循环的"终止条件"和所有循环依赖解决后的"状态还原"过程
-                m_InSync = false;
-            } // while (SyncManager.SyncTodo.Count > 0)
-
-            lock (m_LockObj)
+                    lock (SyncManager.m_LockObj)
+                    {
+                        SyncManager.SyncTodo.Dequeue();
+                    }
+                    // 关联循环的"终止条件"和所有循环依赖解决后的"状态还原"过程
+                    m_InSync = false;
+                } // while (SyncManager.SyncTodo.Count > 0)
+            }
+            finally
             {
-                // Visited sets are cleared only after the queue drains. Nested calls returned
-                // early and never get here, so one pass never revisits a control.
-                foreach (string key3 in SyncManager.syncSupportKind)
+                lock (m_LockObj)
                 {
-                    SyncManager.SyncVisited[key3].Clear();
+                    // Visited sets are cleared only after the queue drains or a pass throws. Nested
+                    // calls returned early and never get here, so one pass never revisits a control.
+                    SyncManager.SyncTodo.Clear();
+                    m_InSync = false;
+                    foreach (string key3 in SyncManager.syncSupportKind)
+                    {
+                        SyncManager.SyncVisited[key3].Clear();
+                    }
                 }
             }
 
