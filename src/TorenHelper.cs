@@ -637,7 +637,7 @@ namespace Solvelin.Ace.UI
         sourceCache.SourceToOrderRecord[sourceKey] = orderRecord;
       }
       // If no order matches, orderRecord is null and GetOrderData returns null.
-      return GetOrderData(orderRecord, fld);
+      return GetOrderData(orderRecord, fld.ToLower());
     }
 
     /// <summary>
