@@ -729,12 +729,14 @@ namespace Solvelin.Ace.UI
 			if (drgevent.Data.GetDataPresent("UniformResourceLocator"))
 			{
 				MemoryStream ms = drgevent.Data.GetData("UniformResourceLocator") as MemoryStream;
-				// Only the bytes up to the stream's current position are read as the ASCII URL. A
-				// stream at position 0 is ignored.
-				if (ms == null || ms.Position == 0)
+				// The whole stream is read as the ASCII URL, up to its first null character.
+				if (ms == null)
 					return;
 				byte[] buf = ms.ToArray();
-				string adres = System.Text.Encoding.ASCII.GetString(buf, 0, (int)ms.Position);
+				string adres = System.Text.Encoding.ASCII.GetString(buf, 0, buf.Length);
+				int nullIndex = adres.IndexOf('\0');
+				if (nullIndex >= 0)
+					adres = adres.Substring(0, nullIndex);
 				WebAddress = adres;
 				return;
 			}
