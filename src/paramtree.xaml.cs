@@ -421,6 +421,21 @@ namespace Solvelin.Ace.UI
         /// </summary>
         public void UpdateSelectedIndexValue(XmlElement xmlElement, int selectedIndex, string paramId)
         {
+            if (xmlElement != null)
+            {
+                foreach (XmlNode ownNode in xmlElement.ChildNodes)
+                {
+                    if (ownNode.Name != "param" || ownNode.Attributes["id"].Value != paramId)
+                    {
+                        continue;
+                    }
+                    XmlNode ownCombo = ownNode.ChildNodes[0];
+                    if (ownCombo.Name == "combo" && selectedIndex != -1 && selectedIndex < ownCombo.ChildNodes.Count)
+                    {
+                        ownCombo.Attributes["selectedIndex"].Value = selectedIndex.ToString();
+                    }
+                }
+            }
             UpdateElementSelectedDownValues(xmlElement, selectedIndex, paramId);
             UpdateSelectedIndexChildren(xmlElement, selectedIndex, paramId);
             UpdateParentSelectedIndexValue(xmlElement, paramId);
@@ -1002,8 +1017,8 @@ namespace Solvelin.Ace.UI
                 return;
             }
             // Leaves about 200 units of height for the param list below the tree. When the control
-            // is shorter than 200 the result is negative.
-            paramsTree.MaxHeight = this.ActualHeight - 200;
+            // is shorter than 200 the tree gets no height.
+            paramsTree.MaxHeight = Math.Max(0, this.ActualHeight - 200);
         }
     }
 }
