@@ -128,6 +128,14 @@ namespace Workstation.Tests
 			var msgs = new List<string>();
 			using (AlertUi.OnForms(msgs, f =>
 			{
+				if (f is AlertAndAlert)
+				{
+					AlertUi.Field<CheckedListBox>(f, "m_CheckedListBox").SetItemChecked(0, true);
+					AlertUi.Field<Button>(f, "button1").PerformClick();
+					if (f.DialogResult != DialogResult.OK)
+						f.Close();
+					return true;
+				}
 				if (!(f is AlertTemplatesDialog))
 					return false;
 				AlertUi.Field<ListBox>(f, "m_ListBox").SelectedValue = "change";
@@ -146,6 +154,8 @@ namespace Workstation.Tests
 
 				ed = OpenEditor("604611", created.Id);
 				Assert.True(AlertUi.Until(() => AlertUi.All<AceParamDecimalCtrl>(ed).Any()));
+				AlertUi.Call(ed, "buttonAnd_Click", null, EventArgs.Empty);
+				Assert.Single(AlertUi.Field<Alert>(ed, "m_CurrentAlert").AndAlertsIds);
 				EnterAndSave(ed, "4");
 				Assert.True(AlertUi.Until(() => msgs.Count == 2));
 				Assert.Contains("התראה התעדכנה", msgs[1]);
@@ -193,7 +203,7 @@ namespace Workstation.Tests
 			var msgs = new List<string>();
 			using (AlertUi.OnForms(msgs, null))
 			{
-				foreach (string text in new[] { "150", "", "50" })
+				foreach (string text in new[] { "150", "", "abc", "50" })
 				{
 					box.Text = text;
 					var e = new CancelEventArgs();
@@ -201,9 +211,10 @@ namespace Workstation.Tests
 					Assert.Equal(text != "50", e.Cancel);
 				}
 			}
-			Assert.Equal(2, msgs.Count);
+			Assert.Equal(3, msgs.Count);
 			Assert.Contains("לתחום המוגדר", msgs[0]);
 			Assert.Contains("אינו מספר חוקי", msgs[1]);
+			Assert.Contains("אינו מספר חוקי", msgs[2]);
 			Assert.Equal(50.0, alert.GetParam("pct").NumericValue);
 		}
 
@@ -273,10 +284,15 @@ namespace Workstation.Tests
 			AlertUi.Pump(300);
 			ContextMenuStrip generic = AlertUi.Field<ContextMenuStrip>(LanralinMenuManager.Instance, "m_Opened");
 			Assert.True(generic == null || !generic.Visible);
+			AlertUi.Call(grid, "contextMenuStrip1_Opening", null, new CancelEventArgs());
 
 			AlertUi.Field<ToolStripMenuItem>(grid, "tsMenuItemDelayChecked").DropDownItems[0].PerformClick();
 			Assert.True(AlertActionPerformer.Instance.GetTimeToDisplay(alert.Id) > TimeSpan.Zero);
 			Assert.True(AlertUi.Until(() => row() >= 0 && (string)gridEx.GetRows()[row()].Cells["TimeToNextDisplay"].Value != "מיידי"));
+			// Opened again on the paused alert, the menu offers the resume item.
+			gridEx.MoveToRowIndex(row());
+			AlertUi.Call(grid, "contextMenuStrip1_Opening", null, new CancelEventArgs());
+			Assert.True(AlertUi.Field<ToolStripMenuItem>(grid, "tsMenuItemDelayRemove").Available);
 
 			AlertUi.Field<ToolStripMenuItem>(grid, "tsMenuItemDelayRemove").PerformClick();
 			Assert.Equal(TimeSpan.Zero, AlertActionPerformer.Instance.GetTimeToDisplay(alert.Id));

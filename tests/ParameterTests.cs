@@ -102,9 +102,18 @@ namespace Workstation.Tests
 				string list = browser.EvaluatedScripts.Last();
 				Assert.Contains("ongetinfsets", list);
 				Assert.Matches("\"id\":\"stress\",[^}]*\"selected\":true", list.Replace("\\\"", "\""));
+				// infsetname amid the others is set under its full name, and each value comes back
+				// with its own name.
+				browser.RaiseHTMLNotify("{\"type\":\"paramsset\",\"data\":[{\"name\":\"nextmonthinf\",\"value\":\"0.9\",\"selkind\":\"\",\"infset\":\"stress\"}," +
+					"{\"name\":\"infsetname\",\"value\":\"bursa\",\"selkind\":\"\",\"infset\":\"\"},{\"name\":\"yearlyinf\",\"value\":\"5.1\",\"selkind\":\"\",\"infset\":\"stress\"}]}");
+				Assert.Equal("bursa", CoreClient.Instance.GetParamValue("", "inflation/infsetname"));
+				Assert.Equal("0.9", CoreClient.Instance.GetParamValue("", "inflation/stress/nextmonthinf"));
+				Assert.Contains("\"name\":\"yearlyinf\",\"value\":\"5.1\"", browser.EvaluatedScripts.Last().Replace("\\\"", "\""));
 
 				browser.RaiseHTMLNotify("{\"type\":\"infsetcmd\",\"data\":{\"id\":\"stress\",\"name\":\"Stress\",\"info\":\"remove\"}}");
 				Assert.DoesNotContain(CoreClient.Instance.GetInflationSets(), s => s.StartsWith("stress,"));
+				browser.RaiseHTMLNotify("getinfsets");
+				Assert.DoesNotContain("\"id\":\"stress\"", browser.EvaluatedScripts.Last().Replace("\\\"", "\""));
 			}
 		}
 	}

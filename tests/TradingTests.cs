@@ -34,6 +34,7 @@ namespace Workstation.Tests
 			int id = int.Parse(added.Substring(3));
 			Assert.Equal(100d, WaitFor(() => toren.GetAccountRecordFieldValue("1001", source, "orderamount"), v => v is double));
 			Assert.Equal(id, toren.GetAccountRecordFieldValue("1001", source, "orderid"));
+			Assert.Equal(id, toren.GetAccountRecordFieldValue("1001", source, "OrderId"));
 
 			Assert.Equal("ok:" + id, toren.UpdateOrder(1001, id, "buy", "", "1135912", 250, 97.6m, source));
 			Assert.Equal(250d, WaitFor(() => toren.GetAccountRecordFieldValue("1001", source, "orderamount"), v => 250d.Equals(v)));
