@@ -1218,7 +1218,7 @@ namespace Solvelin.Ace.UI
             LanralinAttribsList ops = new LanralinAttribsList();
             for (int i = 0; i < m_OperatorList.Count; i++)
             {
-                String oper = (String) m_OperatorList[i];
+                String oper = m_OperatorList[i];
 
                 Dictionary<string, object> attribs =
                     new Dictionary<string, object>();

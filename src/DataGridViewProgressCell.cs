@@ -97,7 +97,7 @@ namespace Solvelin.Ace.UI
                     foreColorBrush,
                     cellBounds.X + offsetX,
                     cellBounds.Y + offsetY,
-                    Convert.ToInt32((decimal)progressVal * (cellBounds.Width - (offsetX * 2))),
+                    Convert.ToInt32(progressVal * (cellBounds.Width - (offsetX * 2))),
                     cellBounds.Height - (offsetY * 2));
                 g.DrawString(displayText, cellStyle.Font, new SolidBrush(Color.Black), startX, cellBounds.Y + (cellBounds.Height / 2), sf);
             }

@@ -484,7 +484,7 @@ namespace Solvelin.Ace.UI {
     private void FadeOutTimerElapsed(object sender, EventArgs e) {
       // Opacity is set before the decrement, so the last value shown is 0.01 and the form closes
       // once m_Opacity reaches 0; from 99 that is about 99 ticks of 20 ms.
-      this.Opacity = (double)((double)this.m_Opacity / 100);
+      this.Opacity = (double)this.m_Opacity / 100;
       this.m_Opacity -= 1;
       if(this.m_Opacity <= 0) {
         m_FadeOutTimer.Stop();

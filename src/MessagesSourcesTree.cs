@@ -857,7 +857,7 @@ namespace Solvelin.Ace.UI
             {
                 foreach (AceMessageSource source in group.Sources)
                 {
-                    defSource = source as AceMessageSource;
+                    defSource = source;
                     if (defSource != null && defSource.IsDefault)
                     {
                         return true;

@@ -123,7 +123,7 @@ namespace Solvelin.Ace.UI
 			}
 			// ChangedButton is used so the button that was released is reported. The pressed state
 			// would already show it as up.
-			var mea = new MouseEventArgs((MouseButtons)mb, e.ClickCount, Cursor.Position.X, Cursor.Position.Y, 0);
+			var mea = new MouseEventArgs(mb, e.ClickCount, Cursor.Position.X, Cursor.Position.Y, 0);
 			this.OnMouseUp(mea);
 		}
 

@@ -41,10 +41,10 @@ namespace Solvelin.Ace.UI
                 return;
 
             if (gnode.Attributes["Name"] != null)
-                this.Name = ((XmlAttribute)gnode.Attributes["Name"]).Value;
+                this.Name = gnode.Attributes["Name"].Value;
 
             if (gnode.Attributes["Text"] != null)
-                this.Text = ((XmlAttribute)gnode.Attributes["Text"]).Value;
+                this.Text = gnode.Attributes["Text"].Value;
 
             // Text falls back to Name, and both stay null when the node has neither attribute.
             if (Text == null)
@@ -56,7 +56,7 @@ namespace Solvelin.Ace.UI
             {
                 // A SizeIndex element without a Val attribute, or with a non-numeric value, throws
                 // here and ends the whole group load.
-                string nsize = cnode.Attributes["Val"].Value as String;
+                string nsize = cnode.Attributes["Val"].Value;
                 int size = int.Parse(nsize);
                 // Negative indexes are raised to 0; the upper bound is applied at the end, once
                 // the font entries are known.

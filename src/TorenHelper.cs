@@ -42,7 +42,7 @@ namespace Solvelin.Ace.UI
     /// Delay before the url check runs again; CheckUrlTimer re-arms itself with this value after
     /// every run, so while it runs the check repeats every 10 seconds.
     /// </summary>
-    private const int CheckUrlInterval = (int)(10 * 1000); // Miliseconds to wait after toren doesn't reply
+    private const int CheckUrlInterval = 10 * 1000; // Miliseconds to wait after toren doesn't reply
 
     private System.Threading.Timer m_AccNameTimer; // Timer for account name request
     private System.Threading.Timer m_CheckUrlTimer; // Timer for connection to Toren

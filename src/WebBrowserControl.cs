@@ -187,7 +187,7 @@ namespace Solvelin.Ace.UI
 			// LongParam is parsed as a Keys name, and the modifier bits it names are ORed with the
 			// key code in IntParam. If parsing fails, fnkeys stays None and only the key code is
 			// used.
-			Enum.TryParse<System.Windows.Forms.Keys>((string)(e.Message.LongParam.ToString()), out fnkeys);
+			Enum.TryParse<System.Windows.Forms.Keys>(e.Message.LongParam.ToString(), out fnkeys);
 			System.Windows.Forms.Keys keys = (System.Windows.Forms.Keys)e.Message.IntParam | fnkeys;
 			Action act = () => { ProcessKeyDown(keys); };
 			// The key is handled on the UI thread that owns the bar, because this event may arrive

@@ -449,11 +449,11 @@ namespace Lanralin.Core.Curve
             // calcexp limits the fit.
             if (this.UseMinExpDaysDisplay)
             {
-                cexp = (double)this.MinimumExpDays / (double)365.0;
+                cexp = (double)this.MinimumExpDays / 365.0;
             }
             if (this.UseMinExpDaysCalc)
             {
-                calcexp = (double)this.MinimumExpDays / (double)365.0; ;
+                calcexp = (double)this.MinimumExpDays / 365.0; ;
             }
 
             List<Double> xPointArray = new List<double>();
@@ -495,7 +495,7 @@ namespace Lanralin.Core.Curve
                 {
                     // The weight is the mean volume divided by this volume, so heavier traded
                     // points get smaller values; the fit uses 1/w², giving them more pull.
-                    wPointArray.Add((double)m_VolAvg / m_TradePoints[i].Volume);
+                    wPointArray.Add(m_VolAvg / m_TradePoints[i].Volume);
                 }
                 else
                 {
