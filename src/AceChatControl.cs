@@ -200,8 +200,7 @@ namespace Solvelin.Ace.UI
 
             if (e.Url == (rx)(rx_i)@"saverooms")
             {
-                var r = fastJSON.JSON.Instance.ToObject(e.Url, typeof(ChatRoomsDataJs)) as ChatRoomsDataJs;
-                m_Rooms = r;
+                m_Rooms = fastJSON.JSON.Instance.ToObject(e.Url, typeof(ChatRoomsDataJs)) as ChatRoomsDataJs;
                 SaveData();
                 return;
             }

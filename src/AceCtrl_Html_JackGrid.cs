@@ -94,9 +94,7 @@ namespace Solvelin.Ace.UI
             if (string.IsNullOrEmpty(fields))
                 throw (E)("error - no cluster fields for " + m_HtmlTemplate);
        
-            string cql = "select updatetime,name,last,percentchange,ask,bid,value from ta25 headers none,nototal";
-
-            return cql;
+            return "select updatetime,name,last,percentchange,ask,bid,value from ta25 headers none,nototal";
         }
 
         /// <summary>

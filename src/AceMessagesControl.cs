@@ -543,9 +543,7 @@ namespace Solvelin.Ace.UI
 			if (AceBase.Application.AceBar.InvokeRequired)
 				return AceBase.Application.AceBar.Invoke(m_OpenFloatingDelegate) as AceMessagesControl;
 
-			var d = MziControlHelper.OpenFloating(typeof(AceMessagesControl), 0.5, 0.5) as AceMessagesControl;
-
-			return d;
+			return MziControlHelper.OpenFloating(typeof(AceMessagesControl), 0.5, 0.5) as AceMessagesControl;
 		}
 
 		void ShowMessagesSourceChooser()

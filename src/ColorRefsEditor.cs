@@ -106,8 +106,7 @@ namespace Solvelin.Ace.UI
                         if (a.Name == "Description")
                         desc = a.Value;
                 }
-                ColorRef cr = new ColorRef(id, val, desc);
-                return cr;
+                return new ColorRef(id, val, desc);
             }
         }
         #endregion

@@ -128,8 +128,7 @@ namespace Solvelin.Ace.UI
                 var jscriptQres = string.Format("{{ \"MultiQueryResult\": {0} }}", jsonQRes);
                 // The JSON is escaped as a JavaScript string literal because the page receives it
                 // as a quoted string.
-                var res = HttpUtility.JavaScriptStringEncode(jscriptQres);
-                return res;
+                return HttpUtility.JavaScriptStringEncode(jscriptQres);
             }
             return base.StringifyMessageData(msg);
         }

@@ -1647,8 +1647,7 @@ namespace Solvelin.Ace.UI
       HandleChooserDoubleClick(new Item(item.FullSymbol));
       if (replaceText)
       {
-        string suffix = text + m_Separator + " ";
-        m_SearchBox.Text = suffix;
+        m_SearchBox.Text = text + m_Separator + " ";
       }
     }
 
@@ -2139,8 +2138,7 @@ namespace Solvelin.Ace.UI
       {
         return null;
       }
-      ItemInfo i = itemNode.Item;
-      return i;
+      return itemNode.Item;
     }
 
     /// <summary>
@@ -2175,8 +2173,7 @@ namespace Solvelin.Ace.UI
       {
         return string.Empty;
       }
-      ItemInfo info = parentNode.Item;
-      return info.Name;
+      return parentNode.Item.Name;
     }
 
     /// <summary>

@@ -615,8 +615,7 @@ namespace Solvelin.Ace.UI
 
             string xpath = FormatIdXPath(m_UserParamFormat, paramId);
 
-            XmlNode param = ParametersTreeXml.DocumentElement.SelectSingleNode(xpath);
-            return param;
+            return ParametersTreeXml.DocumentElement.SelectSingleNode(xpath);
         }
 
         public bool IsUserParam(string paramId)

@@ -323,8 +323,7 @@ namespace Solvelin.Ace.UI
             PropertyInfo propInfo = GetPropertyInfo(obj, prop);
             if (propInfo == null)
                 return null;
-            object res = propInfo.GetValue(obj, null);
-            return res;
+            return propInfo.GetValue(obj, null);
         }
 
         /// <summary>

@@ -123,8 +123,7 @@ namespace Solvelin.Ace.UI
             int Idx = idx;
             if (Idx < 0) Idx = 0;
             if (Idx >= Sizes.Count) Idx = Sizes.Count - 1;
-            System.Drawing.Font f = Conv.str2font(AddSizeToFontName(name, Sizes[Idx]));
-            return f;
+            return Conv.str2font(AddSizeToFontName(name, Sizes[Idx]));
         }
 
         /// <summary>

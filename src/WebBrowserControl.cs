@@ -1034,8 +1034,7 @@ namespace Solvelin.Ace.UI
 				RegisterMessagesListener();
 
 			AceFile.Instance.TryWriteUserFile(null, m_HtlmPath, htmlText);
-			Uri uri = new Uri(m_HtlmPath);
-			return uri;
+			return new Uri(m_HtlmPath);
 		}
 
 		public override string Caption

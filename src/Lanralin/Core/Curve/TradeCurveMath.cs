@@ -650,9 +650,7 @@ namespace Lanralin.Core.Curve
             {
                 return this.CurveFormula.Name;
             }
-            string strval;
-            strval = String.Format("{0:0.####} + ln(x) * {1:0.####}", this.CurveFormula.aCurv, this.CurveFormula.bCurv);
-            return strval;
+            return String.Format("{0:0.####} + ln(x) * {1:0.####}", this.CurveFormula.aCurv, this.CurveFormula.bCurv);
         }
         public  CurveMathKind Kind
         {

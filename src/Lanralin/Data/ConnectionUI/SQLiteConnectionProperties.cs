@@ -35,8 +35,7 @@ namespace Lanralin.Data.ConnectionUI
 
 		protected override string ToTestString()
 		{
-			string testString = base.ConnectionStringBuilder.ConnectionString;
-			return testString;
+			return base.ConnectionStringBuilder.ConnectionString;
 		}
 
 		/// <summary>
