@@ -161,7 +161,7 @@ namespace Solvelin.Ace.UI
                 EndpointAddress ea = new EndpointAddress(url);
                 NetTcpBinding b = new NetTcpBinding(SecurityMode.None, false);
                 b.MaxBufferSize = Int32.MaxValue;
-                b.MaxReceivedMessageSize = 2147483647;
+                b.MaxReceivedMessageSize = Int32.MaxValue;
                 b.ReaderQuotas.MaxStringContentLength = Int32.MaxValue;
 
                 Logger.WriteInfo("Try open channel to LanralinRssServer: {0} ", ea.Uri.AbsoluteUri);

@@ -566,8 +566,8 @@ namespace Solvelin.Ace.UI {
 				sf.Alignment == System.Drawing.StringAlignment.Near) dragB = -1;
 			System.Drawing.SizeF sz = bounds.Size;
 			// This local value shadows the class constant. Its sign flips with dragB, while the
-			// width below still uses the constant, 4.
-			int BackgroundOffset = (dragB < 0 ? -4 : 4);
+			// width below uses the constant as is.
+			int BackgroundOffset = (dragB < 0 ? -AceSkinManager.BackgroundOffset : AceSkinManager.BackgroundOffset);
 			System.Drawing.RectangleF newBounds = new System.Drawing.RectangleF(loc.X + dragB * sz.Width - BackgroundOffset, bounds.Y, sz.Width + AceSkinManager.BackgroundOffset, sz.Height);
 			using (System.Drawing.SolidBrush Background = new System.Drawing.SolidBrush(back)) {
 				graphics.FillRectangle(Background, newBounds.X, newBounds.Y, newBounds.Width, newBounds.Height);

@@ -615,10 +615,10 @@ namespace Solvelin.Ace.UI
 
             DragDropEffects effect = DragDropEffects.None;
             // A synthetic drag event carries the export data so the existing drag-to-spreadsheet
-            // export path can be reused; the action value 1 means external and 0 means the normal
+            // export path can be reused; external means editing with Excel, otherwise the normal
             // snapshot.
             DragEventArgs e = new DragEventArgs(data, 0, 0, 0, DragDropEffects.All, effect);
-            AceBase.ExcelExport(MziMesh.GetMesh(this), e, (ExportToExcelAction)(external ? 1 : 0));
+            AceBase.ExcelExport(MziMesh.GetMesh(this), e, external ? ExportToExcelAction.EditWithExcel : ExportToExcelAction.ExportWithNoAction);
         }
         protected void OpenSingleControl(string fullTypeName, Item item)
         {

@@ -15,8 +15,7 @@ namespace Solvelin.Ace.UI
 	public class LTRTLabel : LTLabel
 	{
 		/// <summary>
-		/// The same 5-second duration is written literally in UpdateDrawingParams. Change both
-		/// together.
+		/// Seconds a label stays highlighted after its last update.
 		/// </summary>
 		public const double HighlightTime = 5.0;
 
@@ -158,7 +157,7 @@ namespace Solvelin.Ace.UI
             }
 			// The highlight lasts 5 seconds after the last update. Nothing happens until that
 			// state flips, so the style is fetched only on a change.
-			bool bShouldHighlight = m_LastUpdate.AddSeconds(5.0) > DateTime.Now;
+			bool bShouldHighlight = m_LastUpdate.AddSeconds(HighlightTime) > DateTime.Now;
 			if (bShouldHighlight == m_Highlited)
 			{
 				return;

@@ -426,8 +426,8 @@ namespace Solvelin.Ace.UI
             // Index 0 is the closed folder and index 1 the open folder (see FolderImage); they are
             // kept and re-added in that order so the enum indices stay valid after the per-source
             // images are dropped.
-            Image closed = m_ImageList.Images[0];
-            Image opened = m_ImageList.Images[1];
+            Image closed = m_ImageList.Images[(int)FolderImage.Closed];
+            Image opened = m_ImageList.Images[(int)FolderImage.Open];
 
             m_ImageList.Images.Clear();
 

@@ -332,10 +332,9 @@ namespace Solvelin.Ace.UI
 			if (paramTree1.FontSize == size)
 				return;
 			paramTree1.FontSize = size;
-			// A command is disabled once its limit is reached. The literals match MinFontSize and
-			// MaxFontSize.
-			m_DecFontCommand.Enabled = size > 6;
-			m_IncFontCommand.Enabled = size < 40;
+			// A command is disabled once its limit is reached.
+			m_DecFontCommand.Enabled = size > MinFontSize;
+			m_IncFontCommand.Enabled = size < MaxFontSize;
 			OnPropertyChanged();
 		}
 
