@@ -77,8 +77,8 @@ namespace Solvelin.Ace.UI
             // Tag always holds the boxed int minutes set in AddMenuItemsForIntrevals. The value
             // can be 0 or -1 from PauseDisplayList.
             var minutes = (int)mi.Tag;
-            // A null alert list applies the pause to all alerts. Line 87 passes a single-item
-            // array to pause only one alert.
+            // A null alert list applies the pause to all alerts. tsMenuItemPauseCurrent_Click passes
+            // a single-item array to pause only one alert.
             AlertActionPerformer.Instance.ResetPauseDisplay(minutes, null);
         }
         void tsMenuItemPauseCurrent_Click(object sender, EventArgs e)
