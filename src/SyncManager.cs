@@ -158,7 +158,7 @@ namespace Solvelin.Ace.UI
                 foreach (KeyValuePair<object, HashSet<object>> pair in syncDict[kind])
                 {
                     object key = pair.Key;
-                    HashSet<object> hashSet = pair.Value;
+                    HashSet<object> linked = pair.Value;
                     ILanralinSyncable ias = key as ILanralinSyncable;
                     if (ias != null)
                     {
@@ -174,8 +174,8 @@ namespace Solvelin.Ace.UI
                         }
                     }
 
-                    hashSet.Remove(src);
-                    if (hashSet.Count == 0)
+                    linked.Remove(src);
+                    if (linked.Count == 0)
                     {
                         needClear.Add(key);
                     }
@@ -266,8 +266,8 @@ namespace Solvelin.Ace.UI
             foreach (KeyValuePair<object, HashSet<object>> pair in syncDict[kind])
             {
                 object key = pair.Key;
-                HashSet<object> hashSet = pair.Value;
-                foreach (object obj in hashSet)
+                HashSet<object> linked = pair.Value;
+                foreach (object obj in linked)
                 {
                     if (obj == dest)
                     {
@@ -285,41 +285,41 @@ namespace Solvelin.Ace.UI
             HashSet<ILanralinSyncable> result = new HashSet<ILanralinSyncable>();
             if (!syncDict.ContainsKey(kind))
                 return result;
-            HashSet<object> hashSet;
-            if (!syncDict[kind].TryGetValue(src, out hashSet))
+            HashSet<object> direct;
+            if (!syncDict[kind].TryGetValue(src, out direct))
                 return result;
 
-            HashSet<object> hashSet2 = new HashSet<object>(hashSet);
-            HashSet<object> hashSet3 = new HashSet<object>();
-            hashSet3.Add(src);
-            while (hashSet2.Count > 0)
+            HashSet<object> pending = new HashSet<object>(direct);
+            HashSet<object> visited = new HashSet<object>();
+            visited.Add(src);
+            while (pending.Count > 0)
             {
-                HashSet<object> hashSet8 = new HashSet<object>(hashSet2);
+                HashSet<object> current = new HashSet<object>(pending);
                 // 清空副本操作源，准备重新接受
-                hashSet2.Clear();
-                foreach (object obj in hashSet8)
+                pending.Clear();
+                foreach (object obj in current)
                 {
-                    if (!hashSet3.Contains(obj))
+                    if (!visited.Contains(obj))
                     {
                         if (obj is ILanralinSyncable)
                         {
                             result.Add(obj as ILanralinSyncable);
                         }
-                        hashSet3.Add(obj);
+                        visited.Add(obj);
                         // This new set is discarded, because TryGetValue assigns the out argument
                         // either way.
-                        HashSet<object> hashSet6 = new HashSet<object>();
+                        HashSet<object> linked = new HashSet<object>();
                         // 底层循环迭代: src(dest1,dest2) -> dest1(dest3,dest4) -> dest2(dest5,dest6)
-                        if (syncDict[kind].TryGetValue(obj, out hashSet6))
+                        if (syncDict[kind].TryGetValue(obj, out linked))
                         {
-                            foreach (object obj2 in hashSet6)
+                            foreach (object obj2 in linked)
                             {
-                                hashSet2.Add(obj2);
+                                pending.Add(obj2);
                             }
                         }
                     }
                 }
-            } // while (hashSet2.Count > 0)
+            } // while (pending.Count > 0)
             return result;
         }
 
@@ -432,9 +432,9 @@ namespace Solvelin.Ace.UI
                     // calls returned early and never get here, so one pass never revisits a control.
                     SyncManager.SyncTodo.Clear();
                     m_InSync = false;
-                    foreach (string key3 in SyncManager.syncSupportKind)
+                    foreach (string supportedKind in SyncManager.syncSupportKind)
                     {
-                        SyncManager.SyncVisited[key3].Clear();
+                        SyncManager.SyncVisited[supportedKind].Clear();
                     }
                 }
             }
