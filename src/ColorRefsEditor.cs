@@ -1212,23 +1212,22 @@ namespace Solvelin.Ace.UI
             {
                 menuClickNode = m_ColorRefs.Items[m_ColorRefs.SelectedIndex] as XmlElement;
             }
-            // enb set to true means copy is disabled. This happens for no node, a non-ColorRef
-            // node, or an id the skin cannot resolve.
-            bool enb = false;
+            // Copy is disabled for no node, a non-ColorRef node, or an id the skin cannot resolve.
+            bool copyDisabled = false;
             if (menuClickNode == null)
-                enb = true;
+                copyDisabled = true;
             else if (menuClickNode.Name != "ColorRef")
-                enb = true;
-            if (!enb)
+                copyDisabled = true;
+            if (!copyDisabled)
             {
                 ColorRef cr = AceSkinManager.Instance.CurrentSkin.GetColorRef(menuClickNode.Attributes["Id"].Value, m_ColorRefName);
                 if (cr == null)
                 {
                     Logger.WriteError("Fail to get ColorRef {0}", menuClickNode.Attributes["Id"].Value);
-                    enb = true;
+                    copyDisabled = true;
                 }
             }
-            m_CopyItem.Enabled = !enb;
+            m_CopyItem.Enabled = !copyDisabled;
             // Paste is enabled for any non-empty clipboard text. Whether it is a colour is checked
             // only on click.
             string s = Clipboard.GetText();

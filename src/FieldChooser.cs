@@ -131,9 +131,9 @@ namespace Solvelin.Ace.UI
         return;
       
       FieldInfo field = m_SearchResults[index];
-      FieldInfoList groups = new FieldInfoList();
-      groups.Add(field);
-      DataObject dataObject = GetDragData(groups, null);
+      FieldInfoList fields = new FieldInfoList();
+      fields.Add(field);
+      DataObject dataObject = GetDragData(fields, null);
       e.Data = dataObject;
       e.DragSource = this;
     }
@@ -1190,7 +1190,7 @@ namespace Solvelin.Ace.UI
         return result;
 
       // Check if direct children of "חטיבה" that represents as FieldChain (not group)
-      bool allDescendantsAreChains = false;
+      bool anyChildIsNotChain = false;
       // If any child is not a chain, the dragged node becomes one chain holding all fields beneath
       // it; only when every child is a chain is each child sent as its own chain.
       foreach (TreeNode node in mainNode.Nodes)
@@ -1198,12 +1198,12 @@ namespace Solvelin.Ace.UI
         var fNode = node as FieldTreeNode;
         if (fNode == null || fNode.Field == null || !fNode.Field.IsChain)
         {
-          allDescendantsAreChains = true;
+          anyChildIsNotChain = true;
           break;
         }
       }
 
-      if (allDescendantsAreChains)
+      if (anyChildIsNotChain)
       {
         result.Add(GetFieldChain(mainNode));
         return result;

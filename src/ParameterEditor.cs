@@ -187,28 +187,28 @@ namespace Solvelin.Ace.UI
 
         void SetDefaults()
         {
-            string paramName, paramDescription, value;
+            string paramSymbol, paramName, value;
 
             // If the parameter to edit cannot be read, falls back to the new-parameter defaults
             // and create-mode titles even though InEditMode remains true.
-            if (InEditMode() && m_ParamTreeHelper.GetUserParamValues(m_ParamToEdit, out paramDescription, out value))
+            if (InEditMode() && m_ParamTreeHelper.GetUserParamValues(m_ParamToEdit, out paramName, out value))
             {
-                paramName = m_ParamToEdit;
+                paramSymbol = m_ParamToEdit;
                 Text = "עריכת פרמטר";
                 m_ParameterSymbol.Enabled = false;
                 m_OK.Text = "ערוך";
             }
             else
             {
-                m_ParamTreeHelper.GetNewParamDefaults(out paramName, out paramDescription);
+                m_ParamTreeHelper.GetNewParamDefaults(out paramSymbol, out paramName);
                 // New parameters start with value 0; the value is never validated before saving.
                 value = "0";
                 Text = "הגדרת פרמטר";
                 m_ParameterSymbol.Enabled = true;
                 m_OK.Text = "הגדר";
             }
-            m_ParameterSymbol.Text = paramName;
-            m_ParameterName.Text = paramDescription;
+            m_ParameterSymbol.Text = paramSymbol;
+            m_ParameterName.Text = paramName;
             m_ParameterValue.Text = value;
         }
 

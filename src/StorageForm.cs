@@ -520,8 +520,8 @@ namespace Solvelin.Ace.UI
 				// The English and Hebrew layouts are switched on entering the boxes. Errors are
 				// ignored, for example when the layout is not installed, and the keyboard stays as
 				// it was.
-				var enGb = new CultureInfo("en-US");
-				InputLanguage.CurrentInputLanguage = InputLanguage.FromCulture(enGb);
+				var enUs = new CultureInfo("en-US");
+				InputLanguage.CurrentInputLanguage = InputLanguage.FromCulture(enUs);
 			}
 			catch
 			{ }
@@ -532,8 +532,8 @@ namespace Solvelin.Ace.UI
 		{
 			try
 			{
-				var enGb = new CultureInfo("he-IL");
-				InputLanguage.CurrentInputLanguage = InputLanguage.FromCulture(enGb);
+				var heIl = new CultureInfo("he-IL");
+				InputLanguage.CurrentInputLanguage = InputLanguage.FromCulture(heIl);
 			}
 			catch
 			{ }

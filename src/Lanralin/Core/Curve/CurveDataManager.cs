@@ -691,9 +691,9 @@ namespace Lanralin.Core.Curve
                         }
                     }
 
-                    string clusterId = "";
+                    string codeText = "";
                     string desc = "";
-                    string s_gc = "";
+                    string clusterStr = "";
 
                     for (int j = 0; j < curNode.ChildNodes.Count; j++)
                     {
@@ -703,22 +703,22 @@ namespace Lanralin.Core.Curve
                         }
                         else if (curNode.ChildNodes[j].Name.ToLower() == "code")
                         {
-                            clusterId = curNode.ChildNodes[j].InnerText;
+                            codeText = curNode.ChildNodes[j].InnerText;
                         }
                         else if (curNode.ChildNodes[j].Name.ToLower() == "anaf")
                         {
-                            s_gc = curNode.ChildNodes[j].InnerText;
+                            clusterStr = curNode.ChildNodes[j].InnerText;
                         }
                     }
 
                     long gc;
                     // Groups without a numeric code are skipped.
-                    if (!long.TryParse(clusterId, out gc))
+                    if (!long.TryParse(codeText, out gc))
                     {
                         continue;
                     }
 
-                    CurveGroupCluster cgc = new CurveGroupCluster(gc, s_gc, null);
+                    CurveGroupCluster cgc = new CurveGroupCluster(gc, clusterStr, null);
                     if (!string.IsNullOrEmpty(desc))
                         cgc.Caption = desc;
                     cgc.ExpireDays = i_min_expire_days;
