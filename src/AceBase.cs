@@ -378,10 +378,10 @@ namespace Solvelin.Ace.UI
 
             // A null view type is looked up under the empty key, so a template saved with Type=""
             // covers items with no view type.
-            var oldTabName = item.ViewType ?? "";
+            var viewType = item.ViewType ?? "";
 
             string fileName;
-            if (!m_ItemTypeTemplates.TryGetValue(oldTabName, out fileName))
+            if (!m_ItemTypeTemplates.TryGetValue(viewType, out fileName))
             {
                 Logger.WriteVerbose("OpenFloatingTemplate: unable to find template for item {0} vtype {1}", item.Symbol, item.ViewType);
                 return null;

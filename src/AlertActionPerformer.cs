@@ -453,16 +453,16 @@ namespace Solvelin.Ace.UI
         public void OpenStatusControl()
         {
             var ctrls = MziControlHelper.GetVisibleControls(typeof(AlertsGrid).Name);
-            var occLog = (ctrls.Count > 0) ? (ctrls[0] as AlertsGrid) : null;
+            var statusGrid = (ctrls.Count > 0) ? (ctrls[0] as AlertsGrid) : null;
 
-            if (occLog == null)
+            if (statusGrid == null)
             {
-                occLog = new AlertsGrid();
-                MziControlHelper.OpenFloatingControl(occLog);
+                statusGrid = new AlertsGrid();
+                MziControlHelper.OpenFloatingControl(statusGrid);
             }
             else
             {
-                FlushExistControl(occLog);
+                FlushExistControl(statusGrid);
             }
 
         }

@@ -366,9 +366,9 @@ namespace Solvelin.Ace.UI
 			}
 
 			// Zone-level notebooks match on details type plus item equality.
-			foreach (MziNotebookView MziNotebook in zone.WindowViewCollection)
+			foreach (MziNotebookView view in zone.WindowViewCollection)
 			{
-				var w = MziNotebook.MziNotebook;
+				var w = view.MziNotebook;
 
 				if (w != null && w.DetailsType == type)
 				{

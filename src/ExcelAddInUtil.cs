@@ -35,18 +35,18 @@ namespace Solvelin.Ace.UI
 
 		public static bool IsAddinInstalled()
 		{
-			string temp = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+			string uninstallKeyPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
 			// Both registry views are searched, because an installer may register under either the
 			// 32-bit or the 64-bit uninstall hive.
 			RegistryKey rKeyWow64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-			if(IsAddinInstalled(rKeyWow64.OpenSubKey(temp)))
+			if(IsAddinInstalled(rKeyWow64.OpenSubKey(uninstallKeyPath)))
 			{
 				return true;
 			}
 			
 
 			RegistryKey rKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-			if(IsAddinInstalled(rKey.OpenSubKey(temp)))
+			if(IsAddinInstalled(rKey.OpenSubKey(uninstallKeyPath)))
 			{
 				return true;
 			}

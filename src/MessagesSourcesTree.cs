@@ -619,9 +619,9 @@ namespace Solvelin.Ace.UI
                 return;
             }
 
-            AceMessagesSourcesGroup grandParent = dragedNode.Parent.Tag as AceMessagesSourcesGroup;
+            AceMessagesSourcesGroup oldParentGroup = dragedNode.Parent.Tag as AceMessagesSourcesGroup;
 
-            if (grandParent == null)
+            if (oldParentGroup == null)
             {
                 return;
             }
@@ -644,14 +644,14 @@ namespace Solvelin.Ace.UI
 
             if (sourceGroup != null)
             {
-                grandParent.SubGroups.Remove(sourceGroup);
+                oldParentGroup.SubGroups.Remove(sourceGroup);
                 destGroup.SubGroups.Add(sourceGroup);
 
                 AceMessagesManager.Instance.UpdateFeedsTree(this.m_RssRootGroup);
             }
             else if (source != null)
             {
-                grandParent.Sources.Remove(source);
+                oldParentGroup.Sources.Remove(source);
                 destGroup.Sources.Add(source);
 
                 AceMessagesManager.Instance.UpdateFeedsTree(this.m_RssRootGroup);

@@ -60,8 +60,8 @@ namespace Solvelin.Ace.UI
         {
             if (m_PropertyControl == null)
                 return;
-            var hasChanged = m_PropertyControl.Close();
-            if (!hasChanged)
+            var handled = m_PropertyControl.Close();
+            if (!handled)
                 Close();
         }
 
@@ -69,8 +69,8 @@ namespace Solvelin.Ace.UI
         {
             if (m_PropertyControl == null)
                 return;
-            var hasChanged = m_PropertyControl.Cancel();
-            if (!hasChanged)
+            var handled = m_PropertyControl.Cancel();
+            if (!handled)
                 Close();
         }
 

@@ -614,11 +614,11 @@ namespace Solvelin.Ace.UI
 			int id = MessageSourceId;
 			if (id == int.MinValue)
 				return;
-			string[] sideIds = new string[]{id.ToString()};
+			string[] sourceIds = new string[]{id.ToString()};
 			int time = int.MaxValue;
 			int count = 1;
 			LanralinReadState state = (LanralinReadState)Enum.ToObject(typeof(LanralinReadState), ReadFilter.All);
-			LanralinMessageRequest request = new LanralinMessageRequest(LanralinTypeServer.UserSources, sideIds, count, time, state);
+			LanralinMessageRequest request = new LanralinMessageRequest(LanralinTypeServer.UserSources, sourceIds, count, time, state);
 			AceMessagesManager.Instance.RegisterMessagesListener(this, request);
 		}
 

@@ -135,13 +135,13 @@ namespace Lanralin.Core.Curve
             {
                 per1 = "yesterday";
             }
-            string neto = "bruto";
+            string yieldName = "bruto";
             // Any kind other than Net, None included, reads the bruto coefficients.
             if (m_YieldKind == CurveYieldKind.Net)
             {
-                neto = "neto";
+                yieldName = "neto";
             }
-            string id = CurveFormulaInfo.GetId(neto, per1);
+            string id = CurveFormulaInfo.GetId(yieldName, per1);
             if (m_CurveGroup != null)
             {
                 m_CurveFormulaInfo = m_CurveGroup.GetFormulaInfo(id);
