@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 
 using Solvelin.Ace.Util;
@@ -185,7 +186,7 @@ namespace Solvelin.Ace.UI
             IDataObject data = e.Data;
 
             Point clientPoint =
-                this.PointToClient(Cursor.Position);
+                m_ItemsList.PointToClient(Cursor.Position);
 
             if (m_MziControl == null)
                  return;
@@ -256,9 +257,9 @@ namespace Solvelin.Ace.UI
 
             if (m_MziControl != null)
             {
-                // Assumes m_MziControl.Cluster is not null here, unlike
-                // HandleControlItemClusterChanged.
-                if (m_MziControl.Cluster.ToString() != filteredClusterStr)
+                // As in HandleControlItemClusterChanged, a view with no cluster is left alone.
+                if (m_MziControl.Cluster != null &&
+                    m_MziControl.Cluster.ToString() != filteredClusterStr)
                 {
                     // the "if" avoids re-entrancy
                     //
@@ -502,6 +503,7 @@ namespace Solvelin.Ace.UI
 
             GridCluster.Clear();
             GridCluster.Add(item);
+            OnClusterChanged();
         }
 
         /// <summary>
@@ -729,12 +731,12 @@ namespace Solvelin.Ace.UI
 
             if (index >= 0 && index < GridCluster.Elements.Count)
             {
-                // At the front, the item goes to position 0 and a "+" is appended at the end of
-                // the list, not beside it.
+                // At the front, the item goes to position 0 and a "+" joins it to the old first
+                // element.
                 if (index == 0)
                 {
                     GridCluster.InsertItem(item, index);
-                    GridCluster.Elements.Add(
+                    GridCluster.Elements.Insert(index + 1,
                         new ClusterElement("+",
                             ClusterElementKind.Operator, null));
                 }
@@ -787,8 +789,8 @@ namespace Solvelin.Ace.UI
         /// </summary>
         private void DeleteItem(int rowIndex)
         {
-            // Each call redraws the grid, which renumbers the Tags. When several rows are deleted
-            // in one pass, later row indexes refer to the redrawn grid.
+            // Each call redraws the grid, which renumbers the Tags of this row and the rows below
+            // it, so DeleteItemsByIndex deletes from the last row up.
             int operIndex = m_ItemsList.Rows[rowIndex].Cells[0].Tag == null ?
                 -1 : (int)m_ItemsList.Rows[rowIndex].Cells[0].Tag;
 
@@ -918,7 +920,7 @@ namespace Solvelin.Ace.UI
 
         private void DeleteItemsByIndex(IEnumerable<int> indexes)
         {
-            foreach (int rowIndex in indexes)
+            foreach (int rowIndex in indexes.OrderByDescending(i => i))
                 DeleteItem(rowIndex);
         }
 

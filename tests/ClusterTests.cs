@@ -29,6 +29,18 @@ namespace Workstation.Tests
 			grid.Rows[row].Selected = true;
 		}
 
+		static DataObject ItemData(string symbol)
+		{
+			var data = new DataObject();
+			data.SetData(typeof(Item), new Item(symbol));
+			return data;
+		}
+
+		static void Delete(DataGridView grid)
+		{
+			typeof(Control).GetMethod("OnKeyUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { new KeyEventArgs(Keys.Delete) });
+		}
+
 		[Fact]
 		public void ClusterEditedSavedAndLoaded()
 		{
@@ -47,7 +59,7 @@ namespace Workstation.Tests
 
 			// Delete removes a row with its operator; an operator is changed from the control's menu.
 			SelectRow(rows, 1);
-			typeof(Control).GetMethod("OnKeyUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(rows, new object[] { new KeyEventArgs(Keys.Delete) });
+			Delete(rows);
 			SelectRow(rows, 1);
 			editor.ShowMenu("", Point.Empty);
 			var menu = ChooserTests.Get<ContextMenuStrip>(LanralinMenuManager.Instance, "m_Opened");
@@ -72,6 +84,15 @@ namespace Workstation.Tests
 			ChooserTests.Get<Button>(editor, "m_EditClusterbutton").PerformClick();
 			Assert.EndsWith("from 629014&ta25", messages.Cluster.Query);
 
+			// An item dropped on the editor's first row goes in front with a "+"; rows deleted together go together.
+			Cursor.Position = rows.PointToScreen(rows.GetCellDisplayRectangle(1, 0, false).Location + new Size(5, 5));
+			Drop(editor, ItemData("273011"));
+			Assert.EndsWith("from 273011+629014&ta25", messages.Cluster.Query);
+			SelectRow(rows, 2);
+			rows.Rows[1].Selected = true;
+			Delete(rows);
+			Assert.EndsWith("from 273011", messages.Cluster.Query);
+
 			// Saved to a file, the cluster loads back the same.
 			string file = Path.Combine(Environment.GetEnvironmentVariable("ACE_USERDATA"), "Clusters", "edited.ace");
 			Directory.CreateDirectory(Path.GetDirectoryName(file));
@@ -88,6 +109,18 @@ namespace Workstation.Tests
 			data.SetData("Cluster", loaded.Query);
 			Drop(messages, data);
 			Assert.EndsWith(saved, messages.Cluster.Query);
+
+			// A single-item view takes an item dropped on the editor in place of its own; once the view
+			// is closed, an edit is kept by the editor alone.
+			var web = (AceRTControlBase)MziControlHelper.OpenFloating(typeof(WebBrowserControl));
+			editor = (AceRTControlBase)MziControlHelper.OpenTool(web, AceControlsManager.Instance.GetMziControlDescription(type));
+			Application.DoEvents();
+			Drop(editor, ItemData("230011"));
+			Assert.EndsWith("from 230011", web.Cluster.Query);
+			web.FindForm().Close();
+			Application.DoEvents();
+			editor.MenuClick("", "DeleteCluster", "");
+			Assert.Empty(rows.Rows);
 		}
 
 		[Fact]
