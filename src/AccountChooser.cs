@@ -663,12 +663,13 @@ namespace Solvelin.Ace.UI
 					(update > m_LastAccountsChanged))
 				{
 					m_LastAccountsChanged = update;
-					// Dropping the list is what tells the rest of the control that data is stale:
-					// the Selected event repopulates when it finds it null, so an inactive panel
-					// reloads on its next selection.
-					m_AccountsList = null;
+					// An active panel reloads on the UI thread, where PopulateAccounts replaces the
+					// list. An inactive one drops it: the Selected event repopulates when it finds
+					// it null, so the panel reloads on its next selection.
 					if (ActiveStatus)
 						HandleAccountsRefresh();
+					else
+						m_AccountsList = null;
 				}
 			}
 			catch (Exception ex)

@@ -100,6 +100,13 @@ namespace Workstation.Tests
 			Assert.Null(Get<object>(chooser, "m_AccountsList"));
 			box.Text = "Client";
 			Assert.Equal(1, grid.Rows.Count);
+
+			// On an active chooser, a newer stamp from the core's thread keeps the list until the UI thread reloads it.
+			chooser.ActiveStatus = true;
+			System.Threading.Tasks.Task.Run(() => chooser.ProcessResult(XElement.Parse("<CoreInfo><Account Update=\"" +
+				DateTime.Now.AddDays(2).ToString("yyyy-MM-dd HH:mm:ss") + "\"/></CoreInfo>"))).Wait();
+			Assert.NotNull(Get<object>(chooser, "m_AccountsList"));
+			Application.DoEvents();
 		}
 	}
 }
