@@ -24,6 +24,10 @@ namespace Workstation.Tests
 			Assert.Equal(0.33, hist.CurveFormula.bCurv);
 			hist.Period = "";
 			Assert.Equal(0.61, hist.CurveFormula.aCurv);
+			int changes = 0;
+			hist.DataChanged += (s, e) => changes++;
+			hist.GroupCode = 600000103;
+			Assert.Equal(1, changes);
 
 			CurveFormulaInfo gross = AceCurveMathManager.Instance.GetGroupParams("600000101", CurveYieldKind.Gross);
 			CurveFormulaInfo net = AceCurveMathManager.Instance.GetGroupParams("600000101", CurveYieldKind.Net);

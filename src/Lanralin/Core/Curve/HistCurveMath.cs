@@ -66,11 +66,11 @@ namespace Lanralin.Core.Curve
             get { return m_GroupCode; }
             set
             {
-                // The group is reloaded even when the code is unchanged, and no DataChanged is
-                // raised here.
+                // The group is reloaded even when the code is unchanged.
                 m_GroupCode = value;
                 SetCurveGroup(m_GroupCode);
                 GetCurve();
+                OnDataChanged();
             }
         }
         /// <summary>
