@@ -715,8 +715,8 @@ namespace Solvelin.Ace.UI
 
 		/// <summary>
 		/// Does nothing until Load has finished, because designer setup and SetControls raise
-		/// change events first. An empty pattern (General, Text, a blank custom string) returns
-		/// early and keeps the previous m_Format, so Format still reports it.
+		/// change events first. General or Text picked by the user empties m_Format and its sample;
+		/// an empty date pattern or a blank custom string returns early and keeps the previous m_Format.
 		/// </summary>
 		private void SetSampleLabel(bool afterLoad)
 		{
@@ -752,6 +752,11 @@ namespace Solvelin.Ace.UI
 					fmt = xfmt;
 					break;
 				default:
+					if (!afterLoad)
+					{
+						m_Format = new Lanralin.LanralinFormat(null);
+						m_SampleLabel.Text = m_Format.ApplyTo(100, m_Value);
+					}
 					fmt = null;
 					break;
 			}

@@ -32,6 +32,11 @@ namespace Workstation.Tests
 				ChooserTests.Get<CheckBox>(dialog, "m_MultiBy100").Checked = true;
 				Assert.Equal("+#0.0%;(#0.0)%", dialog.Format);
 				Assert.Equal("(123450.0)%", sample.Text);
+
+				// General carries no pattern.
+				ChooserTests.Get<ListBox>(dialog, "m_ListBoxCellType").SelectedItem = "כללי";
+				Assert.Equal("", dialog.Format);
+				Assert.Equal("-1234.5", sample.Text);
 			}
 		}
 
