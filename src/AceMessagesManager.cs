@@ -295,12 +295,12 @@ namespace Solvelin.Ace.UI
                             listener.OnMessagesRefresh(updates);
                         }
                     }
-                    m_DoGetUpdatesWait.WaitOne(UpdateInterval);
                 }
                 catch (Exception ex)
                 {
                     Logger.WriteException(ex, "Failed to get data from LanralinRssServer");
                 }
+                m_DoGetUpdatesWait.WaitOne(UpdateInterval);
             }
         }
 
@@ -635,7 +635,7 @@ namespace Solvelin.Ace.UI
             m_SrcName2Id.Clear();
             foreach (LanralinMessageSource src in m_SourcesById.Values)
             {
-                m_SrcName2Id.Add(string.Format("{0}:{1}", src.MessageType, src.Caption), src.Id);
+                m_SrcName2Id[string.Format("{0}:{1}", src.MessageType, src.Caption)] = src.Id;
             }
         }
 
@@ -798,7 +798,14 @@ namespace Solvelin.Ace.UI
         {
             if (listener.MessagesRequestId != null)
             {
-                m_ServiceClient.CloseMessagesRequest(listener.MessagesRequestId);
+                try
+                {
+                    m_ServiceClient.CloseMessagesRequest(listener.MessagesRequestId);
+                }
+                catch (Exception ex)
+                {
+                    Logger.WriteException(ex, String.Format("Failed to close messages request {0}", listener.MessagesRequestId));
+                }
             }
             using (TimedLock tl = TimedLock.Lock(m_MessagesListeners))
             {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
@@ -17,11 +18,14 @@ namespace Workstation.Tests
 			public readonly List<List<LanralinMessage>> Refreshes = new List<List<LanralinMessage>>();
 			public string MessagesRequestId { get; set; }
 			public bool TotalRefreshRequest { get; set; }
+			public bool Fails;
 
 			public void OnMessagesRefresh(List<LanralinMessage> messages)
 			{
 				lock (Refreshes)
 					Refreshes.Add(messages);
+				if (Fails)
+					throw new InvalidOperationException("refresh failed");
 			}
 
 			public void OnMessageHtmlTextReceived(LanralinMessage message, string text)
@@ -55,6 +59,23 @@ namespace Workstation.Tests
 				Assert.Equal("הנפקת אג\"ח חדשה", message.Subject);
 				Assert.Equal(1, message.SourceId);
 				Assert.Equal(LanralinMessageLevel.Critical, message.Level);
+
+				// A listener whose refresh fails is polled again only after the wait; a second source
+				// may share a caption with the first.
+				Listener failing = new Listener { TotalRefreshRequest = true, Fails = true };
+				manager.RegisterMessagesListener(failing, new LanralinMessageRequest(LanralinTypeServer.UserSources,
+					new[] { "1" }, int.MaxValue, 10, LanralinReadState.All, null, "bond"));
+				Thread.Sleep(2500);
+				manager.UnRegisterMessagesListener(failing);
+				Assert.InRange(failing.Refreshes.Count, 1, 4);
+				AceMessageSource twin = manager.AddSource(source.Caption, source.Url);
+				Assert.NotNull(twin);
+				manager.DeleteSource(twin);
+
+				// A listener that leaves while the service is cut off is still removed.
+				AlertUi.Field<MessageServiceClient>(manager, "m_ServiceClient").Abort();
+				manager.UnRegisterMessagesListener(listener);
+				Assert.False(AlertUi.Field<Dictionary<IAceMessagesListener, LanralinMessageRequest>>(manager, "m_MessagesListeners").ContainsKey(listener));
 			}
 			finally
 			{
