@@ -69,9 +69,10 @@ namespace Solvelin.Ace.UI
     {
       CoreClient.Instance.RegisterCoreClientUser(this);
 
-      // Both timers start disabled (due time -1) and are armed only through Change.
+      // The account name timer starts disabled (due time -1) and is armed only through Change;
+      // the url check first runs after CheckUrlInterval and then re-arms itself.
       m_AccNameTimer = new System.Threading.Timer(new System.Threading.TimerCallback(GetAccountNameTimer), null, -1, -1);
-      m_CheckUrlTimer = new System.Threading.Timer(new System.Threading.TimerCallback(CheckUrlTimer), null, -1, -1);
+      m_CheckUrlTimer = new System.Threading.Timer(new System.Threading.TimerCallback(CheckUrlTimer), null, CheckUrlInterval, -1);
 
       // If the login already happened before this instance existed, OnConnected will not fire for
       // it, so the url is checked here.

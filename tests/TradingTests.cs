@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Reflection;
 using System.Threading;
 using Solvelin.Ace.UI;
 using Xunit;
@@ -53,6 +54,11 @@ namespace Workstation.Tests
 
 			Assert.Equal("err:amount must be positive", toren.SubmitOrder(1001, "buy", "", "1135912", 0, 97.5m, "tests"));
 			Assert.Equal("err:account 999 not found", toren.SubmitOrder(999, "buy", "", "1135912", 10, 97.5m, "tests"));
+
+			// A connection that failed (no url kept) is made again by the periodic url check.
+			typeof(TorenHelper).GetField("m_Url", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(toren, null);
+			Assert.True(AlertUi.Until(() => toren.Available, 15000));
+			Assert.True((bool)WaitFor(() => toren.Connected, c => (bool)c));
 		}
 	}
 }
