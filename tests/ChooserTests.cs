@@ -103,8 +103,10 @@ namespace Workstation.Tests
 
 			// On an active chooser, a newer stamp from the core's thread keeps the list until the UI thread reloads it.
 			chooser.ActiveStatus = true;
-			System.Threading.Tasks.Task.Run(() => chooser.ProcessResult(XElement.Parse("<CoreInfo><Account Update=\"" +
-				DateTime.Now.AddDays(2).ToString("yyyy-MM-dd HH:mm:ss") + "\"/></CoreInfo>"))).Wait();
+			var core = new System.Threading.Thread(() => chooser.ProcessResult(XElement.Parse("<CoreInfo><Account Update=\"" +
+				DateTime.Now.AddDays(2).ToString("yyyy-MM-dd HH:mm:ss") + "\"/></CoreInfo>")));
+			core.Start();
+			core.Join();
 			Assert.NotNull(Get<object>(chooser, "m_AccountsList"));
 			Application.DoEvents();
 		}
